@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using OutfitManager.Models;
+
+namespace OutfitManager.Services;
+
+/// <summary>
+/// Handles saving and loading application data to/from JSON files.
+/// </summary>
+public class DataManager
+{
+    /// <summary>
+    /// Created up front so the later writes never fail for a missing folder. An existing folder is
+    /// left as it is.
+    /// </summary>
+    private const string DataFileName = "appdata.json";
+    private readonly string _dataFilePath;
+
+    public DataManager()
+    {
+        string appDataPath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            "3DXOutfitManager"
+        );
+        Directory.CreateDirectory(appDataPath);
+        _dataFilePath = Path.Combine(appDataPath, DataFileName);
+    }
+
+    /// <summary>
+    /// Loads application data from JSON file.
+    /// </summary>
+    public AppData LoadData()
+    {
+        // Any read or parse failure is swallowed and yields an empty AppData, so the next save
+        // replaces an unreadable file.
+        try
+        {
+            if (File.Exists(_dataFilePath))
+            {
+                string json = File.ReadAllText(_dataFilePath);
+                // A file holding the JSON literal null deserializes to null and also falls back to
+                // an empty AppData.
+                return JsonSerializer.Deserialize<AppData>(json) ?? new AppData();
+            }
+        }
+        catch (Exception)
+        {
+        }
+        return new AppData();
+    }
+
+    /// <summary>
+    /// Saves application data to JSON file (overload for backward compatibility).
+    /// </summary>
+    public void SaveData(string baseOutfitDirectory, List<Avatar> avatars, List<Outfit> outfits, List<object> collections, List<Event> events)
+    {
+        try
+        {
+            AppData appData = new AppData
+            {
+                BaseOutfitDirectory = baseOutfitDirectory,
+                Avatars = avatars,
+                Outfits = outfits,
+                Collections = collections,
+                Events = events
+            };
+
+            string json = JsonSerializer.Serialize(appData, new JsonSerializerOptions
+            {
+                WriteIndented = true
+            });
+
+            // Overwrites the whole file. Errors are swallowed and the caller gets no signal that
+            // the save failed.
+            File.WriteAllText(_dataFilePath, json);
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Saves application data to JSON file.
+    /// </summary>
+    public void SaveData(AppData appData)
+    {
+        try
+        {
+            string json = JsonSerializer.Serialize(appData, new JsonSerializerOptions
+            {
+                WriteIndented = true
+            });
+
+            File.WriteAllText(_dataFilePath, json);
+        }
+        catch (Exception)
+        {
+        }
+    }
+}
