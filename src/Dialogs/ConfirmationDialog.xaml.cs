@@ -1,5 +1,4 @@
 using System.Windows;
-using OutfitManager.Themes;
 
 namespace OutfitManager.Dialogs
 {

@@ -236,7 +236,7 @@ namespace OutfitManager.Services
                 // Every file that does not start with backup_auto_ is labelled Manual, including
                 // backup_before_restore_ copies.
                 var type = fileName.StartsWith("backup_auto_")
-                    ? BackupType.Automatic
+                    ? BackupType.Auto
                     : BackupType.Manual;
 
                 // Prefer filename timestamp; fallback to file creation time
@@ -276,7 +276,7 @@ namespace OutfitManager.Services
                 var fileName = fileInfo.Name;
 
                 var type = fileName.StartsWith("backup_auto_")
-                    ? BackupType.Automatic
+                    ? BackupType.Auto
                     : BackupType.Manual;
 
                 var createdDate = ParseTimestampFromFilename(fileName) ?? fileInfo.CreationTime;

@@ -129,9 +129,13 @@ namespace OutfitManager.Services
         /// <summary>
         /// Log a crash with specific context information
         /// </summary>
-        public void LogCrash(Exception ex, string context, bool isTerminating)
+        public void LogCrash(Exception ex, string context, bool isTerminating = false, bool showDialog = false)
         {
             CrashLogger.LogCrash(ex, context, $"IsTerminating: {isTerminating}, AppVersion: {GetAppVersion()}");
+            if (showDialog)
+            {
+                ShowCrashDialog(ex);
+            }
         }
 
         /// <summary>
@@ -165,6 +169,10 @@ namespace OutfitManager.Services
                 {
                     var dialog = new Dialogs.CrashDialog(ex, _crashLogPath);
                     dialog.ShowDialog();
+                    if (!dialog.ShouldContinue)
+                    {
+                        Application.Current.Shutdown();
+                    }
                 });
             }
             catch

@@ -27,7 +27,7 @@ namespace OutfitManager.Services
             try
             {
                 // Database path: ApplicationData
-                string databasePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OBVIROOutfitManager", "Data"), "outfitmanager.db");
+                string databasePath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "3DXOutfitManager", "Data"), "outfitmanager.db");
                 
                 // With the default open mode, Microsoft.Data.Sqlite creates the file if it is
                 // missing. In that case the Outfits, Events and Settings steps find no tables and

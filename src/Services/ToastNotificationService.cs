@@ -5,17 +5,6 @@ using System.Windows.Threading;
 namespace OutfitManager.Services;
 
 /// <summary>
-/// Represents a toast type with associated styling
-/// </summary>
-public enum ToastType
-{
-    Success,
-    Info,
-    Warning,
-    Error
-}
-
-/// <summary>
 /// Represents a single toast notification
 /// </summary>
 public class ToastNotification

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using OutfitManager.Services;
 using OutfitManager.Models;
 using OutfitManager.Dialogs;
-using OutfitManager.Utilities;
 
 namespace OutfitManager.Views
 {
@@ -87,9 +86,10 @@ namespace OutfitManager.Views
             {
                 if (_databaseService == null)
                 {
-                    var dialog = new SimpleErrorDialog(
+                    var dialog = new BackupMessageDialog(
                         "Database Connection Error 🔌",
-                        "The Screenshot Wizard cannot connect to the database.\n\nPlease restart the application and try again."
+                        "The Screenshot Wizard cannot connect to the database.\n\nPlease restart the application and try again.",
+                        BackupMessageDialog.MessageType.Error
                     );
                     dialog.ShowDialog();
                     Close();
@@ -103,7 +103,7 @@ namespace OutfitManager.Views
                 // every outfit already has a screenshot. The total is used in that message.
                 if (allOutfits.Count == 0)
                 {
-                    var dialog = new SimpleErrorDialog(
+                    var dialog = new BackupMessageDialog(
                         "No Outfits Found 🤔",
                         "No outfits found in the database!\n\nThis means:\n• You need to add some outfits first\n• Or your outfits weren't saved to the database properly\n\nTry adding a new outfit or restarting the app!"
                     );
@@ -117,7 +117,7 @@ namespace OutfitManager.Views
                 
                 if (_outfitsNeedingScreenshots.Count == 0)
                 {
-                    var dialog = new SimpleErrorDialog(
+                    var dialog = new BackupMessageDialog(
                         "Screenshot Wizard",
                         $"All your {allOutfits.Count} outfits already have screenshots! ✨\n\n" +
                         "The Screenshot Wizard only works with outfits that don't have screenshots yet.\n\n" +
@@ -144,9 +144,10 @@ namespace OutfitManager.Views
             }
             catch (Exception ex)
             {
-                var dialog = new SimpleErrorDialog(
+                var dialog = new BackupMessageDialog(
                     "Initialization Error",
-                    $"Error initializing Screenshot Wizard:\n\n{ex.Message}\n\nPlease check that the screenshot folder path is correct and that you have the necessary permissions."
+                    $"Error initializing Screenshot Wizard:\n\n{ex.Message}\n\nPlease check that the screenshot folder path is correct and that you have the necessary permissions.",
+                    BackupMessageDialog.MessageType.Error
                 );
                 dialog.ShowDialog();
                 Close();
@@ -548,7 +549,7 @@ namespace OutfitManager.Views
                     // Check if new filename already exists
                     if (File.Exists(newFilePath))
                     {
-                        var result = ModernMessageBox.Show(
+                        var result = MessageBox.Show(
                             $"A file named '{suggestedFileName + extension}' already exists.\n\n" +
                             $"Do you want to overwrite it?",
                             "File Already Exists",
@@ -565,7 +566,7 @@ namespace OutfitManager.Views
                     else
                     {
                         // Ask user if they want to rename
-                        var result = ModernMessageBox.Show(
+                        var result = MessageBox.Show(
                             $"Would you like to rename the avatar file to:\n\n'{suggestedFileName + extension}'",
                             "Rename Avatar File",
                             MessageBoxButton.YesNo,
@@ -581,7 +582,7 @@ namespace OutfitManager.Views
             catch (Exception ex)
             {
                 // Errors are shown, not rethrown, so Next still saves the outfit.
-                ModernMessageBox.Show(
+                MessageBox.Show(
                     $"Error renaming avatar file: {ex.Message}",
                     "File Rename Error",
                     MessageBoxButton.OK,
@@ -660,7 +661,7 @@ namespace OutfitManager.Views
                 // Update the outfit's file path
                 CurrentOutfit.AvatarFilePath = newFilePath;
 
-                ModernMessageBox.Show(
+                MessageBox.Show(
                     $"Avatar file successfully renamed to:\n\n'{suggestedFileName + currentExtension}'",
                     "File Renamed",
                     MessageBoxButton.OK,
@@ -668,7 +669,7 @@ namespace OutfitManager.Views
             }
             catch (Exception ex)
             {
-                ModernMessageBox.Show(
+                MessageBox.Show(
                     $"Failed to rename the file:\n\n{ex.Message}",
                     "Rename Failed",
                     MessageBoxButton.OK,

@@ -10,7 +10,6 @@ using System.Windows.Media;
 using OutfitManager.Models;
 using OutfitManager.Services;
 using OutfitManager.ViewModels;
-using OutfitManager.Helpers;
 using WpfApp = System.Windows.Application;
 using Microsoft.Win32;
 using Microsoft.EntityFrameworkCore;
@@ -2986,16 +2985,16 @@ namespace OutfitManager.Views
                 soundManager.UpdateSettings(ViewModel.Settings);
             }
 
-            var clickSoundButton = CreateSoundTestButton("Click Sound", () => soundManager.PlayClickSound(force: true));
+            var clickSoundButton = CreateSoundTestButton("Click Sound", () => soundManager.PlayClickSound(forcePlay: true));
             buttonsPanel.Children.Add(clickSoundButton);
 
-            var hoverSoundButton = CreateSoundTestButton("Hover Sound", () => soundManager.PlayHoverSound(force: true));
+            var hoverSoundButton = CreateSoundTestButton("Hover Sound", () => soundManager.PlayHoverSound(forcePlay: true));
             buttonsPanel.Children.Add(hoverSoundButton);
 
-            var successButton = CreateSoundTestButton("Success Sound", () => soundManager.PlaySuccessSound(force: true));
+            var successButton = CreateSoundTestButton("Success Sound", () => soundManager.PlaySuccessSound(forcePlay: true));
             buttonsPanel.Children.Add(successButton);
 
-            var errorButton = CreateSoundTestButton("Error Sound", () => soundManager.PlayErrorSound(force: true));
+            var errorButton = CreateSoundTestButton("Error Sound", () => soundManager.PlayErrorSound(forcePlay: true));
             buttonsPanel.Children.Add(errorButton);
 
             panel.Children.Add(buttonsPanel);
