@@ -86,6 +86,7 @@ namespace OutfitManager.Dialogs
                 // Removing before adding keeps exactly one handler per button across repeated
                 // refreshes, including the one attached in XAML.
                 actionButton.Click -= LinkVersion_Click;
+                actionButton.Click -= UnlinkVersion_Click;
                 actionButton.Click += UnlinkVersion_Click;
             }
             else
@@ -96,6 +97,7 @@ namespace OutfitManager.Dialogs
                 actionButton.Content = "Link Room";
                 actionButton.Tag = versionIndex;
                 actionButton.Click -= UnlinkVersion_Click;
+                actionButton.Click -= LinkVersion_Click;
                 actionButton.Click += LinkVersion_Click;
             }
         }

@@ -40,23 +40,25 @@ namespace OutfitManager.Services
         }
 
         /// <summary>
-        /// Must run before any other method. The migration tool runs first, then EnsureCreatedAsync
-        /// adds only what is still missing and leaves existing tables alone.
+        /// Must run before any other method. EnsureCreatedAsync creates every table only when the
+        /// database has none yet, so it runs first; the migration tool then adds the columns an
+        /// older database lacks and seeds the default categories.
         /// </summary>
         public async Task EnsureDatabaseCreatedAsync()
         {
             try
             {
                 DebugLogger.LogInfo("=== EnsureDatabaseCreatedAsync CALLED ===");
-                DebugLogger.LogInfo("Running migration...");
+
+                using (var context = new OutfitManagerDbContext(_options))
+                {
+                    await context.Database.EnsureCreatedAsync();
+                }
+
+                DebugLogger.LogInfo("Database ensured. Running migration...");
 
                 // Run migration TOOL once on startup
                 DatabaseMigrationTool.RunMigration(_options);
-
-                DebugLogger.LogInfo("Migration completed. Now ensuring database created...");
-
-                using var context = new OutfitManagerDbContext(_options);
-                await context.Database.EnsureCreatedAsync();
 
                 DebugLogger.LogInfo("=== EnsureDatabaseCreatedAsync COMPLETED ===");
             }

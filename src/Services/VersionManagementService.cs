@@ -244,4 +244,32 @@ public class VersionManagementService
     {
         return (await _databaseService.GetRoomVersionsAsync(mainRoomId)).Count;
     }
+
+    /// <summary>
+    /// Gets the room linked to the main room at a version index (0 = V2), or null
+    /// </summary>
+    public async Task<Room?> GetVersionRoomAsync(Room mainRoom, int versionIndex)
+    {
+        var versions = await _databaseService.GetRoomVersionsAsync(mainRoom.Id);
+        var link = versions.FirstOrDefault(v => v.VersionIndex == versionIndex);
+        return link == null ? null : await _databaseService.GetRoomAsync(link.VersionRoomId);
+    }
+
+    /// <summary>
+    /// Gets the link that makes this room a version (V2-V5) of another room, or null
+    /// </summary>
+    public async Task<RoomVersion?> GetVersionInfoAsync(Guid roomId)
+    {
+        if (!(await _databaseService.GetAllLinkedVersionRoomIdsAsync()).Contains(roomId))
+            return null;
+
+        foreach (var room in await _databaseService.GetRoomsAsync())
+        {
+            var link = (await _databaseService.GetRoomVersionsAsync(room.Id)).FirstOrDefault(v => v.VersionRoomId == roomId);
+            if (link != null)
+                return link;
+        }
+
+        return null;
+    }
 }

@@ -328,10 +328,14 @@ namespace OutfitManager.ViewModels
             DebugLogger.LogInfo("RefreshCalendar: Calendar refresh completed");
         }
 
+        /// <summary>
+        /// AllEvents is only the expansion that LoadCurrentView rebuilds, so the event is deleted
+        /// where the stored events are kept, which then updates this calendar.
+        /// </summary>
         public void DeleteEvent(Event eventToDelete)
         {
-            AllEvents.Remove(eventToDelete);
-            LoadCurrentView();
+            var mainViewModel = System.Windows.Application.Current?.MainWindow?.DataContext as MainViewModel;
+            mainViewModel?.DeleteEventCommand.Execute(eventToDelete);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

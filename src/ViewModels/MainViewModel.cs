@@ -704,8 +704,7 @@ namespace OutfitManager.ViewModels
 
         /// <summary>
         /// The settings dialog gets a flat copy of all outfits. Outfits it discovers are all added
-        /// to the first avatar, and a default avatar is created if none exists. The replaced
-        /// settings object has no PropertyChanged handler attached.
+        /// to the first avatar, and a default avatar is created if none exists.
         /// </summary>
         private void OpenSettings()
         {
@@ -722,7 +721,11 @@ namespace OutfitManager.ViewModels
             settingsDialog.Owner = Application.Current.MainWindow;
             if (settingsDialog.ShowDialog() == true)
             {
-                _settings = settingsDialog.Settings;
+                // The dialog edits a copy holding only the folder and auto-scan fields.
+                _settings.DefaultAvatarFolder = settingsDialog.Settings.DefaultAvatarFolder;
+                _settings.DefaultRoomFolder = settingsDialog.Settings.DefaultRoomFolder;
+                _settings.AutoScanOnStartup = settingsDialog.Settings.AutoScanOnStartup;
+                _settings.AutoScanRoomsOnStartup = settingsDialog.Settings.AutoScanRoomsOnStartup;
                 _settingsService.SaveSettings(_settings);
                 FilterOutfits();
                 FilterRooms();
@@ -943,6 +946,7 @@ namespace OutfitManager.ViewModels
                     DebugLogger.LogInfo("Database is initialized, loading from database");
                     _databaseService = _databaseManager.GetDatabaseService();
                     LoadDataFromDatabaseSync();
+                    _isInitialized = true;
                 }
                 else
                 {
@@ -1541,12 +1545,6 @@ namespace OutfitManager.ViewModels
                             await _databaseService.AddOutfitAsync(outfit);
                         }
                     }
-                }
-
-                // Save rooms (update existing ones)
-                foreach (var room in Rooms)
-                {
-                    await _databaseService!.UpdateRoomAsync(room);
                 }
 
                 // Save rooms (add new or update existing - handle both cases)

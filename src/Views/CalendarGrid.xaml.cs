@@ -282,6 +282,24 @@ namespace OutfitManager.Views
             }
         }
 
+        /// <summary>
+        /// Stores the room the same way AssignOutfit_Click stores the outfit, through SaveData.
+        /// </summary>
+        private void AssignRoom_Click(object sender, RoutedEventArgs e)
+        {
+            var mainViewModel = System.Windows.Application.Current?.MainWindow?.DataContext as OutfitManager.ViewModels.MainViewModel;
+            if (ViewModel?.SelectedEvent != null && mainViewModel != null)
+            {
+                var dialog = new AssignRoomDialog(mainViewModel.Rooms.ToList(), ViewModel.SelectedEvent);
+                if (dialog.ShowDialog() == true)
+                {
+                    ViewModel.SelectedEvent.AssignedRoomId = dialog.SelectedRoomId;
+                    mainViewModel.SaveData();
+                    ViewModel.RefreshCalendar();
+                }
+            }
+        }
+
         private void DeleteEvent_Click(object sender, RoutedEventArgs e)
         {
             OutfitManager.Services.DebugLogger.LogInfo("DeleteEvent_Click started");
@@ -291,47 +309,14 @@ namespace OutfitManager.Views
             if (ViewModel?.SelectedEvent != null)
             {
                 OutfitManager.Services.DebugLogger.LogInfo($"Deleting event: {ViewModel.SelectedEvent.Name}");
-                // The dialog is modal, so the delete runs inside its button handler before
-                // ShowCustomMessageBox returns.
-                ShowCustomMessageBox(
-                    "Delete Event",
-                    $"Are you sure you want to delete the event '{ViewModel.SelectedEvent.Name}'?",
-                    "Yes, Delete",
-                    "Cancel",
-                    () =>
-                    {
-                        // SelectedEvent is read when the button is clicked, not when the dialog
-                        // was opened.
-                        ViewModel.DeleteEvent(ViewModel.SelectedEvent);
-                        // Refresh calendar day outfits (Updated UI)
-                        ViewModel.RefreshCalendar();
-                    },
-                    () => { /* Cancel - do nothing */ }
-                );
+                // The main view model asks for confirmation, deletes from the store and updates
+                // the calendar.
+                ViewModel.DeleteEvent(ViewModel.SelectedEvent);
             }
             else
             {
                 OutfitManager.Services.DebugLogger.LogWarning("Cannot delete event: ViewModel or SelectedEvent is null");
             }
-        }
-
-        /// <summary>
-        /// Each action runs while the dialog is still open, before it closes.
-        /// </summary>
-        private void ShowCustomMessageBox(string title, string message, string button1Text, string button2Text, System.Action button1Action, System.Action button2Action)
-        {
-            var dialog = new CustomMessageBox(
-                title,
-                message,
-                button1Text,
-                button2Text,
-                button1Action,
-                button2Action);
-
-            // An owned window stays above the main window and minimizes with it. If there is no
-            // main window, the owner is null.
-            dialog.Owner = System.Windows.Application.Current?.MainWindow;
-            dialog.ShowDialog();
         }
     }
 }

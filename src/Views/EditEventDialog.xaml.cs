@@ -281,14 +281,9 @@ namespace OutfitManager.Views
             _event.Notes = NotesTextBox.Text.Trim();
             _event.IsAllDay = AllDayCheckBox.IsChecked ?? false;
 
-            // Set times (store parsed TimeSpan values)
-            if (!(AllDayCheckBox.IsChecked ?? false))
-            {
-                // An all-day save does not assign StartTime or EndTime, so whatever values the
-                // event already held stay on it.
-                _event.StartTime = startTime;
-                _event.EndTime = endTime;
-            }
+            // Set times (store parsed TimeSpan values); an all-day save clears them.
+            _event.StartTime = startTime;
+            _event.EndTime = endTime;
 
             // Get event type
             if (EventTypeComboBox.SelectedItem is ComboBoxItem selectedType)
