@@ -41,6 +41,11 @@ namespace OutfitManager.Data
             modelBuilder.Entity<Outfit>().Ignore(o => o.IsSelected);
 
             modelBuilder.Entity<Event>().Property(e => e.RecurrenceType).HasConversion<string>();
+
+            // DatabaseMigrationTool seeds the default categories with lower-case ids.
+            modelBuilder.Entity<Category>().Property(c => c.Id)
+                .HasConversion(id => id.ToString(), text => Guid.Parse(text))
+                .ValueGeneratedOnAdd();
         }
     }
 }

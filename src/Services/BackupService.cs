@@ -95,6 +95,7 @@ namespace OutfitManager.Services
         {
             try
             {
+                FlushDatabase();
                 if (!ValidateDatabase(_databasePath))
                 {
                     return false;
@@ -168,6 +169,7 @@ namespace OutfitManager.Services
                     throw new IOException($"Backup file already exists: {fileName}");
                 }
 
+                FlushDatabase();
                 await Task.Run(() => File.Copy(_databasePath, backupPath, overwrite: false));
 
                 return true;
@@ -177,6 +179,16 @@ namespace OutfitManager.Services
                 throw;
             }
         }
+        /// <summary>
+        /// The database runs in WAL mode and the pooled connections stay open, so recent changes
+        /// sit in the -wal file. Closing them writes those changes into the database file and
+        /// removes the -wal file, so the file alone can be copied.
+        /// </summary>
+        private static void FlushDatabase()
+        {
+            SqliteConnection.ClearAllPools();
+        }
+
         /// <summary>
         /// Validates the backup before touching anything, then copies the live database aside
         /// before overwriting it. Other open connections to the live database are not closed here.
@@ -195,6 +207,7 @@ namespace OutfitManager.Services
                     $"backup_before_restore_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.db"
                 );
 
+                FlushDatabase();
                 if (File.Exists(_databasePath))
                 {
                     // This copy runs synchronously and overwrites any same-second file. If it
