@@ -30,6 +30,14 @@ namespace OutfitManager
             InitializeComponent();
             _viewModel = new MainViewModel();
             DataContext = _viewModel;
+            // Clearing the filters or switching mode resets the category filter too.
+            _viewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(MainViewModel.SelectedCategoryName) && _viewModel.SelectedCategoryName == null)
+                {
+                    CategoryFilterComboBox.SelectedItem = AllCategories;
+                }
+            };
 
             ToastContainer.DataContext = ToastNotificationService.Instance.ActiveToasts;
             LoadingService.Instance.LoadingStateChanged += (s, isLoading) =>
