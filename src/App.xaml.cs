@@ -1,5 +1,8 @@
 using System.IO;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using OutfitManager.Dialogs;
 using OutfitManager.Services;
 using OutfitManager.ViewModels;
@@ -14,6 +17,9 @@ namespace OutfitManager
     /// </summary>
     public partial class App : Application
     {
+        // WPF clears MainWindow when the main window closes, before OnExit runs.
+        private MainViewModel? _mainViewModel;
+
         protected override async void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -31,13 +37,19 @@ namespace OutfitManager
             }
 
             var databaseManager = new DatabaseManager();
+            var useDatabase = true;
             if (!databaseManager.IsDatabaseInitialized() && databaseManager.HasJsonData())
             {
-                new DatabaseMigrationDialog().ShowDialog();
+                // After Cancel no empty database takes the JSON data's place, so the question
+                // comes again at the next start.
+                useDatabase = new DatabaseMigrationDialog().ShowDialog() == true;
             }
-            await databaseManager.InitializeDatabaseAsync();
+            if (useDatabase)
+            {
+                await databaseManager.InitializeDatabaseAsync();
+            }
 
-            if (onboarding != null)
+            if (onboarding != null && useDatabase)
             {
                 await ApplyOnboardingAsync(onboarding, databaseManager.GetDatabaseService());
             }
@@ -47,7 +59,13 @@ namespace OutfitManager
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             mainWindow.Show();
 
-            var viewModel = (MainViewModel)mainWindow.DataContext;
+            var viewModel = _mainViewModel = (MainViewModel)mainWindow.DataContext;
+            // One SoundManager over the program's own settings, so the settings page's switch and
+            // volume apply to it.
+            var soundManager = new SoundManager();
+            soundManager.UpdateSettings(viewModel.Settings);
+            EventManager.RegisterClassHandler(typeof(Button), ButtonBase.ClickEvent, new RoutedEventHandler((_, _) => soundManager.PlayClickSound()));
+            EventManager.RegisterClassHandler(typeof(Button), UIElement.MouseEnterEvent, new MouseEventHandler((_, _) => soundManager.PlayHoverSound()));
             await viewModel.ShowMigrationDialogIfNeeded();
             mainWindow.LoadCategoryFilterAsync();
             new NotificationScheduler(new NotificationService(), viewModel.SettingsService).Start();
@@ -58,8 +76,9 @@ namespace OutfitManager
         /// </summary>
         private static async Task ApplyOnboardingAsync(OnboardingWindow onboarding, DatabaseService databaseService)
         {
+            // After a migration settings.json is set aside, so the stored settings come first.
             var settingsService = new SettingsService();
-            var settings = settingsService.LoadSettings();
+            var settings = await databaseService.GetSettingsAsync() ?? settingsService.LoadSettings();
             settings.DefaultAvatarFolder = onboarding.OutfitFolder;
             settings.DefaultRoomFolder = onboarding.RoomFolder;
             settingsService.SaveSettings(settings);
@@ -74,7 +93,7 @@ namespace OutfitManager
 
         protected override void OnExit(ExitEventArgs e)
         {
-            if (MainWindow?.DataContext is MainViewModel viewModel && viewModel.Settings.AutoBackupEnabled)
+            if (_mainViewModel is MainViewModel viewModel && viewModel.Settings.AutoBackupEnabled)
             {
                 // Off the UI thread, which is shutting down, and waited for so the backup completes.
                 var backupService = new BackupService(viewModel.Settings);

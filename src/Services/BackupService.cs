@@ -182,9 +182,9 @@ namespace OutfitManager.Services
         /// <summary>
         /// The database runs in WAL mode and the pooled connections stay open, so recent changes
         /// sit in the -wal file. Closing them writes those changes into the database file and
-        /// removes the -wal file, so the file alone can be copied.
+        /// removes the -wal file, so the file alone can be copied, replaced or deleted.
         /// </summary>
-        private static void FlushDatabase()
+        public static void FlushDatabase()
         {
             SqliteConnection.ClearAllPools();
         }

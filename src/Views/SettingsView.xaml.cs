@@ -2216,6 +2216,7 @@ namespace OutfitManager.Views
             }
 
             // Simply copy the database file as a backup
+            BackupService.FlushDatabase();
             await Task.Run(() =>
             {
                 var directory = System.IO.Path.GetDirectoryName(filePath);
@@ -2299,6 +2300,7 @@ namespace OutfitManager.Views
             }
 
             // Backup existing database if it exists
+            BackupService.FlushDatabase();
             if (System.IO.File.Exists(dbPath))
             {
                 // The copy is named "outfitmanager.db.backup_" plus a timestamp in
@@ -2684,9 +2686,9 @@ namespace OutfitManager.Views
                     return;
                 }
 
-                // Try to delete the database file
-                // Note: This will fail if the database is currently in use
+                // Try to delete the database file, once the pooled connections have let it go
                 ToastNotificationService.Instance.ShowInfo("Clearing database...", 3000);
+                BackupService.FlushDatabase();
                 
                 // File.Delete runs off the UI thread. A failure, such as an open connection
                 // holding the file, is rethrown with a readable message for the outer catch.
@@ -2760,6 +2762,7 @@ namespace OutfitManager.Views
                 var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
 
                 // Backup existing database
+                BackupService.FlushDatabase();
                 if (System.IO.File.Exists(dbPath))
                 {
                     // The pre-rebuild copy uses the same timestamped naming as the import backup,

@@ -392,6 +392,8 @@ namespace OutfitManager.Windows
 
         private void SkipScreenshotWizard_Click(object sender, RoutedEventArgs e)
         {
+            // The quick-start step has no input, so this moves on as Next does.
+            Next_Click(sender, e);
         }
 
         /// <summary>

@@ -61,4 +61,24 @@ public class BackupTests : TempDataTest
         Assert.Equal(older.Take(2).Select(n => n + ".deleted"),
             Directory.GetFiles(BackupFolder, "*.deleted").Select(Path.GetFileName).Order());
     }
+
+    [Fact]
+    public async Task FlushDatabase_LeavesTheLatestChangesInTheFileAlone_ForExportImportAndClear()
+    {
+        var (db, _) = await StartFilledDatabaseAsync();
+        await db.AddAvatarAsync(new Avatar { Name = "Just added" });
+
+        BackupService.FlushDatabase();
+
+        Assert.False(File.Exists(DbPath + "-wal"));
+        var export = Path.Combine(Root, "export.db");
+        File.Copy(DbPath, export);
+        using var connection = new SqliteConnection($"Data Source={export};Pooling=False");
+        connection.Open();
+        using var command = new SqliteCommand("SELECT Name FROM Avatars ORDER BY Name", connection);
+        using var reader = command.ExecuteReader();
+        var names = new List<string>();
+        while (reader.Read()) names.Add(reader.GetString(0));
+        Assert.Equal(new[] { "Just added", "Keep me" }, names);
+    }
 }
