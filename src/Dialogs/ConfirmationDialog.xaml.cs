@@ -6,8 +6,8 @@ namespace OutfitManager.Dialogs
     {
         public bool DontAskAgain { get; set; }
         /// <summary>
-        /// This hides Window.Title, so the XAML binding reads this property and the OS window title
-        /// stays empty.
+        /// This hides Window.Title, but the XAML binding resolves Window.Title (a dependency
+        /// property) first, so the constructors copy it there.
         /// </summary>
         public string Title { get; set; } = "Confirmation";
         public string Message { get; set; } = "Are you sure?";
@@ -18,6 +18,7 @@ namespace OutfitManager.Dialogs
             InitializeComponent();
             // DataContext is set last so the bindings read values already assigned; these
             // properties raise no change notification, so later edits do not reach the UI.
+            base.Title = Title;
             DataContext = this;
         }
 
@@ -27,6 +28,7 @@ namespace OutfitManager.Dialogs
             Title = title;
             Message = message;
             ConfirmButtonText = confirmButtonText;
+            base.Title = Title;
             DataContext = this;
         }
 

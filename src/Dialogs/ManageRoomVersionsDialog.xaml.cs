@@ -111,8 +111,10 @@ namespace OutfitManager.Dialogs
                 // fail this cast and be reported by the catch.
                 int versionIndex = (int)button.Tag;
 
-                // Get all available rooms (not the main room and not already linked)
-                var allRooms = await _databaseService.GetRoomsAsync();
+                // Get all available rooms (not the main room and not already linked), the main
+                // window's own copies, so a linked room keeps its new name there.
+                var allRooms = (Application.Current.MainWindow?.DataContext as ViewModels.MainViewModel)?.Rooms.ToList()
+                    ?? await _databaseService.GetRoomsAsync();
                 var availableRooms = allRooms
                     .Where(r => r.Id != _mainRoom.Id) // Not the main room
                     .Where(r => !_currentVersions.Values.Any(v => v.Id == r.Id)) // Not already linked

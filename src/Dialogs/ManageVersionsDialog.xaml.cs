@@ -129,8 +129,10 @@ public partial class ManageVersionsDialog : Window
             // load has run.
             var versionIndex = (int)button.Tag;
 
-            // Get all available outfits (excluding current main outfit)
-            var allOutfits = await _databaseService.GetOutfitsAsync();
+            // Get all available outfits (excluding current main outfit). The main window's own
+            // copies are offered, so a linked outfit keeps its new name there.
+            var allOutfits = (Application.Current.MainWindow?.DataContext as ViewModels.MainViewModel)?.Avatars.SelectMany(a => a.Outfits).ToList()
+                ?? await _databaseService.GetOutfitsAsync();
             // The picker never offers the main outfit or an outfit already in any slot, so one
             // outfit cannot fill two slots.
             var availableOutfits = allOutfits

@@ -490,8 +490,10 @@ namespace OutfitManager.ViewModels
 
             if (result == MessageBoxResult.Yes)
             {
+                // Removing the selected avatar makes the avatar list clear SelectedAvatar first.
+                var wasSelected = SelectedAvatar == avatar;
                 Avatars.Remove(avatar);
-                if (SelectedAvatar == avatar)
+                if (wasSelected)
                 {
                     SelectedAvatar = Avatars.FirstOrDefault();
                 }
@@ -882,11 +884,10 @@ namespace OutfitManager.ViewModels
         }
 
         /// <summary>
-        /// Import replaces every avatar in memory but does not call SaveData, so nothing is
-        /// persisted until a later save. A JSON document that deserializes to null leaves the
-        /// current data untouched.
+        /// Import replaces every avatar, in memory and in the store, and selects the first one. A
+        /// JSON document that deserializes to null leaves the current data untouched.
         /// </summary>
-        private void ImportData()
+        private async void ImportData()
         {
             var openFileDialog = new OpenFileDialog
             {
@@ -904,12 +905,27 @@ namespace OutfitManager.ViewModels
                     
                     if (importedAvatars != null)
                     {
+                        // SaveDataToDatabaseAsync only updates avatars, so the old ones are
+                        // deleted and the imported ones inserted with their outfits.
+                        if (_databaseService != null)
+                        {
+                            foreach (var avatar in Avatars)
+                            {
+                                await _databaseService.DeleteAvatarAsync(avatar.Id);
+                            }
+                            foreach (var avatar in importedAvatars)
+                            {
+                                await _databaseService.AddAvatarAsync(avatar);
+                            }
+                        }
                         Avatars.Clear();
                         foreach (var avatar in importedAvatars)
                         {
                             Avatars.Add(avatar);
                         }
+                        SelectedAvatar = Avatars.FirstOrDefault();
                         FilterOutfits();
+                        SaveData();
                         ToastNotificationService.Instance.ShowSuccess($"Data imported successfully! {importedAvatars.Count} avatars loaded.");
                     }
                 }

@@ -29,6 +29,8 @@ namespace OutfitManager.Views
 
             // The properties raise no change notifications, so all of them are assigned before
             // DataContext is set and the bindings read final values.
+            // The heading binding resolves Window.Title, which this Title hides.
+            base.Title = title;
             DataContext = this;
         }
 
