@@ -573,7 +573,7 @@ namespace OutfitManager.ViewModels
                     if (confirmDialog.DontAskAgain)
                     {
                         Settings.ConfirmDelete = false;
-                        _settingsService.SaveSettings(Settings);
+                        SaveSettings();
                     }
                 }
                 else
@@ -619,7 +619,7 @@ namespace OutfitManager.ViewModels
                     if (confirmDialog.DontAskAgain)
                     {
                         Settings.ConfirmRename = false;
-                        _settingsService.SaveSettings(Settings);
+                        SaveSettings();
                     }
                 }
                 else
@@ -708,7 +708,7 @@ namespace OutfitManager.ViewModels
         /// The settings dialog gets a flat copy of all outfits. Outfits it discovers are all added
         /// to the first avatar, and a default avatar is created if none exists.
         /// </summary>
-        private void OpenSettings()
+        private async void OpenSettings()
         {
             var allOutfits = new ObservableCollection<Outfit>();
             foreach (var avatar in Avatars)
@@ -719,16 +719,11 @@ namespace OutfitManager.ViewModels
                 }
             }
 
-            var settingsDialog = new SettingsDialog(_settings, allOutfits, Rooms, AllEvents);
+            // The dialog copies the fields it shows onto _settings and stores them through SaveSettings.
+            var settingsDialog = new SettingsDialog(_settings, allOutfits, Rooms, AllEvents, SaveSettings);
             settingsDialog.Owner = Application.Current.MainWindow;
             if (settingsDialog.ShowDialog() == true)
             {
-                // The dialog edits a copy holding only the folder and auto-scan fields.
-                _settings.DefaultAvatarFolder = settingsDialog.Settings.DefaultAvatarFolder;
-                _settings.DefaultRoomFolder = settingsDialog.Settings.DefaultRoomFolder;
-                _settings.AutoScanOnStartup = settingsDialog.Settings.AutoScanOnStartup;
-                _settings.AutoScanRoomsOnStartup = settingsDialog.Settings.AutoScanRoomsOnStartup;
-                _settingsService.SaveSettings(_settings);
                 FilterOutfits();
                 FilterRooms();
                 
@@ -738,6 +733,10 @@ namespace OutfitManager.ViewModels
                     if (Avatars.Count == 0)
                     {
                         var newDefaultAvatar = new Avatar { Name = "Default Avatar", Color = "#FF6B9D" };
+                        if (_databaseService != null)
+                        {
+                            await _databaseService.AddAvatarAsync(newDefaultAvatar);
+                        }
                         Avatars.Add(newDefaultAvatar);
                         SelectedAvatar = newDefaultAvatar;
                     }
@@ -746,6 +745,10 @@ namespace OutfitManager.ViewModels
                     foreach (var outfit in settingsDialog.NewOutfits)
                     {
                         targetAvatar.Outfits.Add(outfit);
+                        if (_databaseService != null)
+                        {
+                            await _databaseService.AddOutfitForAvatarAsync(targetAvatar.Id, outfit);
+                        }
                     }
                 }
                 
@@ -820,7 +823,7 @@ namespace OutfitManager.ViewModels
                     // nothing leaves the cutoff unchanged, so the next run rechecks the same
                     // window.
                     _settings.LastScanTime = DateTime.Now;
-                    _settingsService.SaveSettings(_settings);
+                    SaveSettings();
                     ToastNotificationService.Instance.ShowSuccess($"Auto-scan complete! Scanned {scannedAvatars} folders, found {totalNewOutfits} new outfits");
                     
                     // Show scan completion dialog
@@ -1498,6 +1501,19 @@ namespace OutfitManager.ViewModels
             catch (Exception ex)
             {
                 DebugLogger.LogError(ex, $"Error loading data");
+            }
+        }
+
+        /// <summary>
+        /// Stores the settings in settings.json and, where there is a database, in it too, since
+        /// the next start reads them from there.
+        /// </summary>
+        public void SaveSettings()
+        {
+            _settingsService.SaveSettings(_settings);
+            if (_databaseService != null)
+            {
+                _ = Task.Run(async () => await _databaseService.UpdateSettingsAsync(_settings));
             }
         }
 

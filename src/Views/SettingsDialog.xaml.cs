@@ -17,12 +17,14 @@ namespace OutfitManager.Views
         private readonly ObservableCollection<Outfit> _allOutfits;
         private readonly ObservableCollection<Room> _allRooms;
         private readonly ObservableCollection<Event> _allEvents;
+        private readonly Settings _currentSettings;
+        private readonly Action _storeSettings;
 
         public Settings Settings { get; }
         public ObservableCollection<Outfit> NewOutfits { get; } = new ObservableCollection<Outfit>();
 
         public SettingsDialog(Settings currentSettings, ObservableCollection<Outfit> allOutfits, 
-                             ObservableCollection<Room> allRooms, ObservableCollection<Event> allEvents)
+                             ObservableCollection<Room> allRooms, ObservableCollection<Event> allEvents, Action storeSettings)
         {
             InitializeComponent();
             _settingsService = new SettingsService();
@@ -30,10 +32,12 @@ namespace OutfitManager.Views
             _allOutfits = allOutfits;
             _allRooms = allRooms;
             _allEvents = allEvents;
+            _currentSettings = currentSettings;
+            _storeSettings = storeSettings;
             
             // Works on a copy of the incoming settings so edits made here do not reach the
-            // caller's object until Save writes them; only the four folder and auto-scan fields
-            // are copied, so other Settings members start from their defaults in this copy.
+            // caller's object until Save, Close or Reset Confirmations copy the four folder and
+            // auto-scan fields back and store the caller's settings.
             Settings = new Settings
             {
                 DefaultAvatarFolder = currentSettings.DefaultAvatarFolder,
@@ -128,7 +132,9 @@ namespace OutfitManager.Views
                             }
                         }
                         
-                        // Set DialogResult to true to signal that changes were made
+                        // Set DialogResult to true to signal that changes were made; it closes the
+                        // dialog, so the folder scanned is stored first
+                        SaveSettings();
                         DialogResult = true;
                     }
                 }
@@ -282,7 +288,7 @@ namespace OutfitManager.Views
         {
             try
             {
-                _settingsService.SaveSettings(Settings);
+                StoreSettings();
                 DialogResult = true;
                 Close();
             }
@@ -295,7 +301,7 @@ namespace OutfitManager.Views
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            // Closing without saving leaves the settings file as it was, though rooms already
+            // Closing without saving leaves the settings as they were, though rooms already
             // added by a room scan stay in the shared collection.
             DialogResult = false;
             Close();
@@ -312,13 +318,26 @@ namespace OutfitManager.Views
         {
             try
             {
-                _settingsService.SaveSettings(Settings);
+                StoreSettings();
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"Error saving settings: {ex.Message}", "Error", 
                               MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        /// <summary>
+        /// Only the fields this dialog shows reach the program's settings, which are then stored in
+        /// settings.json and the database.
+        /// </summary>
+        private void StoreSettings()
+        {
+            _currentSettings.DefaultAvatarFolder = Settings.DefaultAvatarFolder;
+            _currentSettings.DefaultRoomFolder = Settings.DefaultRoomFolder;
+            _currentSettings.AutoScanOnStartup = Settings.AutoScanOnStartup;
+            _currentSettings.AutoScanRoomsOnStartup = Settings.AutoScanRoomsOnStartup;
+            _storeSettings();
         }
 
         private Outfit? CreateOutfitFromFile(string filePath)
@@ -379,10 +398,9 @@ namespace OutfitManager.Views
         {
             try
             {
-                // These two flags are not copied from the incoming settings, so saving here writes
-                // them along with the other values of this copy.
-                Settings.ConfirmDelete = true;
-                Settings.ConfirmRename = true;
+                // The program's own settings take both flags, which MainViewModel reads.
+                _currentSettings.ConfirmDelete = true;
+                _currentSettings.ConfirmRename = true;
                 SaveSettings();
                 MessageBox.Show("All confirmation dialogs have been reset. You will now be asked to confirm delete and rename operations.", 
                     "Confirmations Reset", MessageBoxButton.OK, MessageBoxImage.Information);

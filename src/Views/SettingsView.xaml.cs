@@ -117,9 +117,9 @@ namespace OutfitManager.Views
                     ViewModel.Settings.ConfirmDelete,
                     (isChecked) =>
                     {
-                        // The General toggles change the settings in memory only, with no
-                        // SaveSettings call.
+                        // Each General toggle is saved like the other sections.
                         ViewModel.Settings.ConfirmDelete = isChecked;
+                        SaveSettings();
                     });
                 panel.Children.Add(confirmDeleteCard);
 
@@ -131,6 +131,7 @@ namespace OutfitManager.Views
                     (isChecked) =>
                     {
                         ViewModel.Settings.ConfirmRename = isChecked;
+                        SaveSettings();
                     });
                 panel.Children.Add(confirmRenameCard);
 
@@ -142,6 +143,7 @@ namespace OutfitManager.Views
                     (isChecked) =>
                     {
                         ViewModel.Settings.Use12HourClock = isChecked;
+                        SaveSettings();
                     });
                 panel.Children.Add(use12HourClockCard);
 
@@ -153,8 +155,9 @@ namespace OutfitManager.Views
                     (isChecked) =>
                     {
                         // Turning this option on or off refilters outfits and rooms right away in
-                        // the main window. It is not saved from here.
+                        // the main window.
                         ViewModel.Settings.ShowVersionsInMainView = isChecked;
+                        SaveSettings();
                         
                         // Refresh filters if ViewModel is available
                         if (System.Windows.Application.Current.MainWindow is MainWindow mw)
@@ -607,12 +610,12 @@ namespace OutfitManager.Views
             return card;
         }
 
-        private Task ScanOutfitFolder()
+        private async Task ScanOutfitFolder()
         {
             if (ViewModel?.Settings == null || string.IsNullOrEmpty(ViewModel.Settings.DefaultAvatarFolder))
             {
                 ToastNotificationService.Instance.ShowWarning("Please select an outfit folder first.", 4000);
-                return Task.CompletedTask;
+                return;
             }
 
             // The folder is checked before scanning, so a removed or renamed folder gives a clear
@@ -620,7 +623,7 @@ namespace OutfitManager.Views
             if (!Directory.Exists(ViewModel.Settings.DefaultAvatarFolder))
             {
                 ToastNotificationService.Instance.ShowError("The selected folder does not exist.", 5000);
-                return Task.CompletedTask;
+                return;
             }
 
             try
@@ -630,7 +633,7 @@ namespace OutfitManager.Views
                 if (ViewModel.Avatars == null || ViewModel.Avatars.Count == 0)
                 {
                     ToastNotificationService.Instance.ShowWarning("No avatars found. Please add an avatar first.", 4000);
-                    return Task.CompletedTask;
+                    return;
                 }
 
                 // Use the existing FolderScanService
@@ -667,6 +670,10 @@ namespace OutfitManager.Views
                             {
                                 avatar.Outfits.Add(newOutfit);
                                 totalNewItems++;
+                                if (ViewModel.DatabaseService != null)
+                                {
+                                    await ViewModel.DatabaseService.AddOutfitForAvatarAsync(avatar.Id, newOutfit);
+                                }
                             }
                             totalModifiedItems += result.ModifiedFilesUpdated;
                         }
@@ -676,6 +683,7 @@ namespace OutfitManager.Views
                 // Update last scan time if any changes occurred
                 if (totalNewItems > 0 || totalModifiedItems > 0)
                 {
+                    ViewModel.FilterOutfits();
                     ViewModel.Settings.LastScanTime = DateTime.Now;
                     SaveSettings();
                     ShowScanDialog("Scan Completed", $"Successfully scanned outfit folders.", ScanDialogType.Success, foldersScanned, totalNewItems, totalModifiedItems);
@@ -691,9 +699,6 @@ namespace OutfitManager.Views
                 Services.CrashManager.Instance.LogCrash(ex, "Scan Outfit Folder Operation", showDialog: false);
                 ToastNotificationService.Instance.ShowError($"Error scanning folder: {ex.Message}", 5000);
             }
-            // The scan itself runs synchronously, and the returned Task is already complete, so
-            // the awaiting caller resumes right away.
-            return Task.CompletedTask;
         }
 
         private Task ScanRoomFolder()
@@ -760,9 +765,9 @@ namespace OutfitManager.Views
                 
                 if (newItems > 0)
                 {
-                    // SaveSettings writes the settings through SettingsService and shows the
-                    // "Settings saved" toast.
-                    SaveSettings();
+                    // The new rooms are stored and shown in the room list.
+                    ViewModel.SaveData();
+                    ViewModel.FilterRooms();
                     // The room scan always reports one folder scanned.
                     ShowScanDialog("Scan Completed", "Successfully scanned room folder.", ScanDialogType.Success, 1, newItems, 0);
                 }
@@ -824,9 +829,8 @@ namespace OutfitManager.Views
             {
                 if (ViewModel?.Settings != null)
                 {
-                    // A new SettingsService is created for each save.
-                    var settingsService = new SettingsService();
-                    settingsService.SaveSettings(ViewModel.Settings);
+                    // Stored in settings.json and the database, where the next start reads them.
+                    ViewModel.SaveSettings();
                     ToastNotificationService.Instance.ShowSuccess("Settings saved!", 3000);
                 }
             }
@@ -1339,6 +1343,13 @@ namespace OutfitManager.Views
                         // The returned count is the number of outfits whose stored category name
                         // was rewritten. Zero leaves the extra line out of the message.
                         var updatedOutfitsCount = await databaseService.UpdateCategoryAsync(categoryToUpdate);
+                        // The outfits already loaded take the new name too, so the next full save
+                        // keeps it.
+                        foreach (var outfit in ViewModel?.Avatars.SelectMany(a => a.Outfits).Where(o => o.CategoryId == categoryToUpdate.Id) ?? Enumerable.Empty<Outfit>())
+                        {
+                            outfit.CategoryName = categoryName;
+                        }
+                        ViewModel?.FilterOutfits();
                         
                         // Show success message with details about updated outfits
                         var successMessage = $"Category '{categoryName}' has been successfully updated.";
