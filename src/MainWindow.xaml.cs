@@ -75,7 +75,7 @@ namespace OutfitManager
         private async void CalendarGrid_EventCreated(object? sender, Event newEvent)
         {
             _viewModel.AllEvents.Add(newEvent);
-            _viewModel.CalendarViewModel.UpdateEvents(_viewModel.AllEvents);
+            _viewModel.UpdateCalendar();
             await _viewModel.SaveEventToDatabaseAsync(newEvent);
             _viewModel.SaveData();
         }

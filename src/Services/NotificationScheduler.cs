@@ -15,7 +15,10 @@ public class NotificationScheduler
     private readonly DispatcherTimer _timer;
     private readonly NotificationService _notificationService;
     private readonly SettingsService _settingsService;
-    private readonly HashSet<Guid> _sentNotifications = new HashSet<Guid>();
+    /// <summary>
+    /// Series (or event) id and date of each reminder sent.
+    /// </summary>
+    private readonly HashSet<(Guid, DateTime)> _sentNotifications = new HashSet<(Guid, DateTime)>();
 
     public NotificationScheduler(NotificationService notificationService, SettingsService settingsService)
     {
@@ -72,51 +75,66 @@ public class NotificationScheduler
             if (events == null || events.Count == 0)
                 return;
 
-            var now = DateTime.Now;
             // NotificationTiming is read as a number of minutes.
-            int notificationTimingValue = (int)settings.NotificationTiming;
-
-            foreach (var evt in events)
+            foreach (var (evt, timeUntilEvent) in GetDueReminders(events, DateTime.Now, (int)settings.NotificationTiming, _sentNotifications))
             {
-                // All-day events, and events without a start time, never trigger a reminder here.
-                if (evt.IsAllDay)
-                    continue;
-
-                // Calculate event start time
-                DateTime? eventStartTime = null;
-                if (evt.StartTime.HasValue)
-                {
-                    eventStartTime = evt.EventDate.Date.Add(evt.StartTime.Value);
-                }
-
-                if (eventStartTime == null || eventStartTime <= now)
-                    continue;
-
-                var timeUntilEvent = eventStartTime.Value - now;
-                var notificationTiming = TimeSpan.FromMinutes(notificationTimingValue);
-                // Fires in a 5-minute window ending at the lead time. With a 30-minute lead, it
-                // fires only while 25 < time left <= 30. The 1-minute tick gives up to five
-                // chances inside that window.
-                if (timeUntilEvent <= notificationTiming && timeUntilEvent > notificationTiming.Subtract(TimeSpan.FromMinutes(5)))
-                {
-                    // The set keeps each event to one reminder even though several ticks fall
-                    // inside the window.
-                    if (!_sentNotifications.Contains(evt.Id))
-                    {
-                        _notificationService.ShowEventReminder(evt, timeUntilEvent);
-                        _sentNotifications.Add(evt.Id);
-                    }
-                }
-                else if (timeUntilEvent <= TimeSpan.Zero)
-                {
-                    _sentNotifications.Remove(evt.Id);
-                }
+                _notificationService.ShowEventReminder(evt, timeUntilEvent, settings.EnableNotificationSounds);
             }
         }
         catch (Exception)
         {
             // Ignore errors in scheduler
         }
+    }
+
+    /// <summary>
+    /// The events to remind of now: the stored ones and the occurrences of recurring events that
+    /// fall in the reminder window, expanded as the calendar does. Each is reminded once; a virtual
+    /// occurrence gets a new id each time it is generated, so what was sent is remembered by series
+    /// and date in sentNotifications.
+    /// </summary>
+    public static List<(Event Event, TimeSpan TimeUntil)> GetDueReminders(List<Event> events, DateTime now, int notificationTimingValue, HashSet<(Guid, DateTime)> sentNotifications)
+    {
+        var due = new List<(Event Event, TimeSpan TimeUntil)>();
+        var occurrences = new RecurrenceService().GenerateEventsForRange(events, now.Date, now.AddMinutes(notificationTimingValue).Date);
+        foreach (var evt in occurrences)
+        {
+            var sentKey = (evt.ParentRecurringEventId ?? evt.Id, evt.EventDate.Date);
+            // All-day events, and events without a start time, never trigger a reminder here.
+            if (evt.IsAllDay)
+                continue;
+
+            // Calculate event start time
+            DateTime? eventStartTime = null;
+            if (evt.StartTime.HasValue)
+            {
+                eventStartTime = evt.EventDate.Date.Add(evt.StartTime.Value);
+            }
+
+            if (eventStartTime == null || eventStartTime <= now)
+                continue;
+
+            var timeUntilEvent = eventStartTime.Value - now;
+            var notificationTiming = TimeSpan.FromMinutes(notificationTimingValue);
+            // Fires in a 5-minute window ending at the lead time. With a 30-minute lead, it
+            // fires only while 25 < time left <= 30. The 1-minute tick gives up to five
+            // chances inside that window.
+            if (timeUntilEvent <= notificationTiming && timeUntilEvent > notificationTiming.Subtract(TimeSpan.FromMinutes(5)))
+            {
+                // The set keeps each event to one reminder even though several ticks fall
+                // inside the window.
+                if (!sentNotifications.Contains(sentKey))
+                {
+                    due.Add((evt, timeUntilEvent));
+                    sentNotifications.Add(sentKey);
+                }
+            }
+            else if (timeUntilEvent <= TimeSpan.Zero)
+            {
+                sentNotifications.Remove(sentKey);
+            }
+        }
+        return due;
     }
 
     // Handle notification clicked 

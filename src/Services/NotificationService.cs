@@ -18,9 +18,10 @@ public class NotificationService
 
     /// <summary>
     /// async void returns to the caller at the first await, so the scheduler records the event as
-    /// notified before the toast is shown.
+    /// notified before the toast is shown. Without playSound (Settings.EnableNotificationSounds)
+    /// the toast is silent.
     /// </summary>
-    public async void ShowEventReminder(Event evt, TimeSpan timeUntil)
+    public async void ShowEventReminder(Event evt, TimeSpan timeUntil, bool playSound)
     {
         // 90 minutes shows "1.5 hour(s)". 59.6 minutes rounds to "60 minute(s)", because the hour
         // form starts only at 60.
@@ -77,6 +78,11 @@ public class NotificationService
             if (!string.IsNullOrEmpty(heroImagePath))
             {
                 builder.AddHeroImage(new Uri(heroImagePath));
+            }
+
+            if (!playSound)
+            {
+                builder.AddAudio(new ToastAudio { Silent = true });
             }
 
             builder.Show();

@@ -1300,7 +1300,7 @@ namespace OutfitManager.ViewModels
 
                 // Update calendar with loaded events
                 DebugLogger.LogInfo($"LoadDataFromDatabaseSync: About to update CalendarViewModel with {AllEvents.Count} events");
-                _calendarViewModel.UpdateEvents(AllEvents);
+                UpdateCalendar();
                 DebugLogger.LogInfo($"LoadDataFromDatabaseSync: CalendarViewModel.AllEvents now has {_calendarViewModel.AllEvents.Count} events");
 
                 // Log final summary
@@ -1343,7 +1343,7 @@ namespace OutfitManager.ViewModels
                 {
                     AllEvents.Add(evt);
                 }
-                _calendarViewModel.UpdateEvents(AllEvents);
+                UpdateCalendar();
 
                 // Load rooms
                 var rooms = await _databaseService.GetRoomsAsync();
@@ -1444,7 +1444,7 @@ namespace OutfitManager.ViewModels
                 // Load last used mode
                 CurrentMode = _settings.CurrentMode;
 
-                _calendarViewModel.UpdateEvents(AllEvents);
+                UpdateCalendar();
                 // From here on, avatar changes raise the "Avatar switched" toast, so the selection
                 // below already shows one during startup.
                 _isInitialized = true;
@@ -1866,6 +1866,17 @@ namespace OutfitManager.ViewModels
         }
 
         // Calendar Methods
+
+        /// <summary>
+        /// Lays out the calendar and the week list beside it from the stored events, once they are
+        /// loaded and whenever they change.
+        /// </summary>
+        public void UpdateCalendar()
+        {
+            _calendarViewModel.UpdateEvents(AllEvents);
+            LoadEventsForWeek();
+        }
+
         public void LoadEventsForWeek()
         {
             // Calculate the start of the week (Sunday)
@@ -2273,7 +2284,7 @@ namespace OutfitManager.ViewModels
             if (dialog.ShowDialog() == true && dialog.NewEvent != null)
             {
                 AllEvents.Add(dialog.NewEvent);
-                _calendarViewModel.UpdateEvents(AllEvents);
+                UpdateCalendar();
                 
                 // Save to database if available
                 if (_databaseService != null)
@@ -2293,7 +2304,7 @@ namespace OutfitManager.ViewModels
             dialog.Owner = Application.Current.MainWindow;
             if (dialog.ShowDialog() == true)
             {
-                _calendarViewModel.UpdateEvents(AllEvents);
+                UpdateCalendar();
                 
                 // Save to database if available
                 if (_databaseService != null)
@@ -2334,7 +2345,7 @@ namespace OutfitManager.ViewModels
                     {
                         AllEvents.Remove(instance);
                     }
-                    _calendarViewModel.UpdateEvents(AllEvents);
+                    UpdateCalendar();
                     SaveData();
                 }
             }
@@ -2350,7 +2361,7 @@ namespace OutfitManager.ViewModels
                     }
                     
                     AllEvents.Remove(evt);
-                    _calendarViewModel.UpdateEvents(AllEvents);
+                    UpdateCalendar();
                     SaveData();
                 }
             }
@@ -2367,7 +2378,7 @@ namespace OutfitManager.ViewModels
                     "Confirm Delete", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
                     AllEvents.Remove(evt);
-                    _calendarViewModel.UpdateEvents(AllEvents);
+                    UpdateCalendar();
                     
                     // Save to database if available
                     if (_databaseService != null)

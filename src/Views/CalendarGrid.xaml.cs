@@ -16,6 +16,11 @@ namespace OutfitManager.Views
         public CalendarViewModel? ViewModel => DataContext as CalendarViewModel;
 
         /// <summary>
+        /// The main window's view model, which stores the events the calendar lays out.
+        /// </summary>
+        private static MainViewModel? MainViewModel => System.Windows.Application.Current?.MainWindow?.DataContext as MainViewModel;
+
+        /// <summary>
         /// Raised with the new event from AddEventDialog. This control never adds the event to the
         /// view model itself, so the subscriber is responsible for storing it.
         /// </summary>
@@ -233,8 +238,9 @@ namespace OutfitManager.Views
                         OutfitManager.Services.DebugLogger.LogError(ex, "Error saving edited event");
                     }
 
-                    // Refresh calendar so changes appear immediately
-                    ViewModel.RefreshCalendar();
+                    // Lay out the main view model's events, which hold an occurrence stored by the
+                    // dialog, so changes appear immediately
+                    MainViewModel?.UpdateCalendar();
                 }
             }
             else
@@ -272,8 +278,8 @@ namespace OutfitManager.Views
                         OutfitManager.Services.DebugLogger.LogInfo("AssignOutfitDialog: Data saved successfully");
                     }
 
-                    // Refresh calendar day outfits (Updated UI)
-                    ViewModel.RefreshCalendar();
+                    // Refresh calendar day outfits from the main view model's events (Updated UI)
+                    MainViewModel?.UpdateCalendar();
                 }
             }
             else
@@ -285,17 +291,26 @@ namespace OutfitManager.Views
         /// <summary>
         /// Stores the room the same way AssignOutfit_Click stores the outfit, through SaveData.
         /// </summary>
-        private void AssignRoom_Click(object sender, RoutedEventArgs e)
+        private async void AssignRoom_Click(object sender, RoutedEventArgs e)
         {
-            var mainViewModel = System.Windows.Application.Current?.MainWindow?.DataContext as OutfitManager.ViewModels.MainViewModel;
+            var mainViewModel = MainViewModel;
             if (ViewModel?.SelectedEvent != null && mainViewModel != null)
             {
-                var dialog = new AssignRoomDialog(mainViewModel.Rooms.ToList(), ViewModel.SelectedEvent);
+                var selectedEvent = ViewModel.SelectedEvent;
+                var dialog = new AssignRoomDialog(mainViewModel.Rooms.ToList(), selectedEvent);
                 if (dialog.ShowDialog() == true)
                 {
-                    ViewModel.SelectedEvent.AssignedRoomId = dialog.SelectedRoomId;
+                    // A virtual occurrence of a recurring event is stored first, as
+                    // AssignOutfitDialog does.
+                    if (selectedEvent.IsVirtual)
+                    {
+                        new OutfitManager.Services.RecurrenceService().MaterializeInstance(selectedEvent);
+                        await mainViewModel.SaveEventToDatabaseAsync(selectedEvent);
+                        mainViewModel.AllEvents.Add(selectedEvent);
+                    }
+                    selectedEvent.AssignedRoomId = dialog.SelectedRoomId;
                     mainViewModel.SaveData();
-                    ViewModel.RefreshCalendar();
+                    mainViewModel.UpdateCalendar();
                 }
             }
         }

@@ -58,4 +58,18 @@ public class RecurrenceTests : TempDataTest
         var onThe18th = Assert.Single(again, e => e.EventDate == new DateTime(2025, 3, 18));
         Assert.Equal((stored.Id, weekly.Id, "bring mat", false), (onThe18th.Id, onThe18th.ParentRecurringEventId!.Value, onThe18th.Notes, onThe18th.IsVirtual));
     }
+
+    [Fact]
+    public void WeeklyEvent_IsRemindedOnALaterWeeksDate_Once()
+    {
+        var weekly = Template("Yoga", new DateTime(2025, 3, 4), RecurrenceType.Weekly);
+        (weekly.IsAllDay, weekly.StartTime) = (false, new TimeSpan(19, 0, 0));
+        var sent = new HashSet<(Guid, DateTime)>();
+        var now = new DateTime(2025, 3, 18, 18, 32, 0); // the third week, 28 minutes before
+
+        // The scheduler ticks each minute with a 30-minute lead time.
+        var due = Assert.Single(NotificationScheduler.GetDueReminders([weekly], now, 30, sent));
+        Assert.Equal((new DateTime(2025, 3, 18), TimeSpan.FromMinutes(28)), (due.Event.EventDate, due.TimeUntil));
+        Assert.Empty(NotificationScheduler.GetDueReminders([weekly], now.AddMinutes(1), 30, sent));
+    }
 }
