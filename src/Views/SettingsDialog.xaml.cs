@@ -12,7 +12,6 @@ namespace OutfitManager.Views
 {
     public partial class SettingsDialog : Window
     {
-        private readonly SettingsService _settingsService;
         private readonly FolderScanService _folderScanService;
         private readonly ObservableCollection<Outfit> _allOutfits;
         private readonly ObservableCollection<Room> _allRooms;
@@ -27,7 +26,6 @@ namespace OutfitManager.Views
                              ObservableCollection<Room> allRooms, ObservableCollection<Event> allEvents, Action storeSettings)
         {
             InitializeComponent();
-            _settingsService = new SettingsService();
             _folderScanService = new FolderScanService();
             _allOutfits = allOutfits;
             _allRooms = allRooms;
