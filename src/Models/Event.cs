@@ -84,6 +84,8 @@ namespace OutfitManager.Models
             { 
                 _eventType = value; 
                 OnPropertyChanged(); 
+                OnPropertyChanged(nameof(EventTypeIcon));
+                OnPropertyChanged(nameof(EventTypeColor));
             } 
         }
 
@@ -219,6 +221,7 @@ namespace OutfitManager.Models
             { 
                 _isAllDay = value; 
                 OnPropertyChanged(); 
+                OnPropertyChanged(nameof(FormattedTimeRange));
             } 
         }
 

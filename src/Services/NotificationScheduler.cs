@@ -16,7 +16,7 @@ public class NotificationScheduler
     private readonly NotificationService _notificationService;
     private readonly SettingsService _settingsService;
     /// <summary>
-    /// Series (or event) id and date of each reminder sent.
+    /// Series (or event) id and start of each reminder sent.
     /// </summary>
     private readonly HashSet<(Guid, DateTime)> _sentNotifications = new HashSet<(Guid, DateTime)>();
 
@@ -91,7 +91,7 @@ public class NotificationScheduler
     /// The events to remind of now: the stored ones and the occurrences of recurring events that
     /// fall in the reminder window, expanded as the calendar does. Each is reminded once; a virtual
     /// occurrence gets a new id each time it is generated, so what was sent is remembered by series
-    /// and date in sentNotifications.
+    /// and start in sentNotifications, and forgotten once the event has started.
     /// </summary>
     public static List<(Event Event, TimeSpan TimeUntil)> GetDueReminders(List<Event> events, DateTime now, int notificationTimingValue, HashSet<(Guid, DateTime)> sentNotifications)
     {
@@ -99,7 +99,7 @@ public class NotificationScheduler
         var occurrences = new RecurrenceService().GenerateEventsForRange(events, now.Date, now.AddMinutes(notificationTimingValue).Date);
         foreach (var evt in occurrences)
         {
-            var sentKey = (evt.ParentRecurringEventId ?? evt.Id, evt.EventDate.Date);
+            var sentKey = (evt.ParentRecurringEventId ?? evt.Id, evt.EventDate.Date.Add(evt.StartTime ?? TimeSpan.Zero));
             // All-day events, and events without a start time, never trigger a reminder here.
             if (evt.IsAllDay)
                 continue;
@@ -111,7 +111,7 @@ public class NotificationScheduler
                 eventStartTime = evt.EventDate.Date.Add(evt.StartTime.Value);
             }
 
-            if (eventStartTime == null || eventStartTime <= now)
+            if (eventStartTime == null)
                 continue;
 
             var timeUntilEvent = eventStartTime.Value - now;

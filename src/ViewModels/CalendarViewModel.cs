@@ -62,6 +62,7 @@ namespace OutfitManager.ViewModels
             {
                 _viewMode = value;
                 OnPropertyChanged(nameof(ViewMode));
+                OnPropertyChanged(nameof(CurrentMonthYear));
                 // Switching mode reloads the view at once, so the mode-specific collections are
                 // rebuilt for the new mode.
                 LoadCurrentView();

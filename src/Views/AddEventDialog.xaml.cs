@@ -103,9 +103,12 @@ namespace OutfitManager.Views
             {
                 // Accept "HH:mm" 24h OR "h:mm tt" 12h forms
                 var txt = StartTimeTextBox.Text.Trim();
+                var settingsService = new SettingsService();
+                var settings = settingsService.LoadSettings();
                 // The 24h form needs exactly two-digit hours and minutes, e.g. "09:05". "9:05"
-                // fails here and falls through to the 12-hour attempts.
-                if (TimeSpan.TryParseExact(txt, "hh\\:mm", CultureInfo.InvariantCulture, out var ts))
+                // fails here and falls through to the 12-hour attempts, and so do hours 01 to 12
+                // when the 12-hour clock is on, so that "03:00" with PM gives 15:00.
+                if (TimeSpan.TryParseExact(txt, "hh\\:mm", CultureInfo.InvariantCulture, out var ts) && !(settings.Use12HourClock && ts.Hours >= 1 && ts.Hours <= 12))
                 {
                     parsedStart = ts; // 24h parse
                 }
@@ -116,8 +119,6 @@ namespace OutfitManager.Views
                 else
                 {
                     // Try 12-hour with separate AM/PM control for short forms like "9:05"
-                    var settingsService = new SettingsService();
-                    var settings = settingsService.LoadSettings();
                     // A bare "9:05" is only read as 12-hour when that setting is on, with the
                     // AM/PM combo supplying the suffix. For example "9:05" with PM gives 21:05.
                     // With the setting off, "9:05" is rejected.
@@ -145,7 +146,9 @@ namespace OutfitManager.Views
             if (!isAllDay && !string.IsNullOrWhiteSpace(EndTimeTextBox.Text))
             {
                 var txt = EndTimeTextBox.Text.Trim();
-                if (TimeSpan.TryParseExact(txt, "hh\\:mm", CultureInfo.InvariantCulture, out var ts))
+                var settingsService = new SettingsService();
+                var settings = settingsService.LoadSettings();
+                if (TimeSpan.TryParseExact(txt, "hh\\:mm", CultureInfo.InvariantCulture, out var ts) && !(settings.Use12HourClock && ts.Hours >= 1 && ts.Hours <= 12))
                 {
                     parsedEnd = ts; // 24h parse
                 }
@@ -155,8 +158,6 @@ namespace OutfitManager.Views
                 }
                 else
                 {
-                    var settingsService = new SettingsService();
-                    var settings = settingsService.LoadSettings();
                     if (settings.Use12HourClock && Regex.IsMatch(txt, @"^\d{1,2}:\d{2}$"))
                     {
                         var ampm = (EndAmPmCombo.SelectedItem as ComboBoxItem)?.Content?.ToString() ?? "AM";
@@ -277,7 +278,7 @@ namespace OutfitManager.Views
                 var selectionStart = textBox.SelectionStart;
                 
                 // If we have 2 digits and user types a third, add colon
-                if (currentText.Length == 2 && selectionStart == 2)
+                if (currentText.Length == 2 && selectionStart == 2 && !currentText.Contains(':'))
                 {
                     textBox.Text = currentText + ":" + e.Text;
                     textBox.SelectionStart = 4;

@@ -14,8 +14,8 @@ namespace OutfitManager.Views
     public partial class AssignOutfitDialog : Window
     {
         /// <summary>
-        /// Not readonly because Assign_Click swaps in the materialized event, and the outfit id is
-        /// then set on that new object rather than on the one passed in.
+        /// Not readonly because Assign_Click assigns the materialized event. MaterializeInstance
+        /// returns the same object, so the outfit id is set on the event passed in.
         /// </summary>
         private Models.Event _event;
         private readonly MainViewModel _mainViewModel;

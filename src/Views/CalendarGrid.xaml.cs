@@ -233,9 +233,10 @@ namespace OutfitManager.Views
                     }
                     catch (Exception ex)
                     {
-                        // A failed save is only logged. The refresh below still runs, so the edit
-                        // stays on screen even when it was not stored.
+                        // A failed save is logged and shown. The refresh below still runs, so the
+                        // edit stays on screen although it was not stored.
                         OutfitManager.Services.DebugLogger.LogError(ex, "Error saving edited event");
+                        OutfitManager.Services.ToastNotificationService.Instance.ShowError($"Failed to save event: {ex.Message}");
                     }
 
                     // Lay out the main view model's events, which hold an occurrence stored by the

@@ -38,9 +38,9 @@ namespace OutfitManager.Views
                        "Yes",
                        "No");
 
-                    // Only an explicit "No" cancels. A null result, where the box closed without
-                    // either button, falls through and still marks the instance for materializing.
-                    if (result == false)
+                    // Only an explicit "Yes" goes on. "No", or the box closed without either
+                    // button (a null result), closes this dialog.
+                    if (result != true)
                     {
                         DialogResult = false;
                         Close();
@@ -161,9 +161,12 @@ namespace OutfitManager.Views
                 if (!string.IsNullOrWhiteSpace(StartTimeTextBox.Text))
                 {
                     string startTimeText = StartTimeTextBox.Text.Trim();
+                    var settingsSvc = new SettingsService();
+                    var settings = settingsSvc.LoadSettings();
                     // The 24-hour form is tried first. For example, "14:30" becomes 14 h 30 min,
-                    // and no AM/PM lookup happens.
-                    if (TimeSpan.TryParseExact(startTimeText, @"hh\:mm", System.Globalization.CultureInfo.InvariantCulture, out TimeSpan parsedStart))
+                    // and no AM/PM lookup happens. With the 12-hour clock on, hours 01 to 12 go
+                    // on to the AM/PM combo, so "03:00" with PM gives 15:00.
+                    if (TimeSpan.TryParseExact(startTimeText, @"hh\:mm", System.Globalization.CultureInfo.InvariantCulture, out TimeSpan parsedStart) && !(settings.Use12HourClock && parsedStart.Hours >= 1 && parsedStart.Hours <= 12))
                     {
                         startTime = parsedStart;
                     }
@@ -174,8 +177,6 @@ namespace OutfitManager.Views
                     else
                     {
                         // If 12-hour mode, allow typing "3:00" and choose AM/PM
-                        var settingsSvc = new SettingsService();
-                        var settings = settingsSvc.LoadSettings();
                         // Settings are read again at save time. Plain "h:mm" text falls back to
                         // the AM/PM combo only when the 12-hour clock is on; otherwise it is
                         // rejected.
@@ -208,7 +209,9 @@ namespace OutfitManager.Views
                 if (!(AllDayCheckBox.IsChecked ?? false) && !string.IsNullOrWhiteSpace(EndTimeTextBox.Text))
                 {
                     string endTimeText = EndTimeTextBox.Text.Trim();
-                    if (TimeSpan.TryParseExact(endTimeText, @"hh\:mm", System.Globalization.CultureInfo.InvariantCulture, out TimeSpan parsedEnd))
+                    var settingsSvc = new SettingsService();
+                    var settings = settingsSvc.LoadSettings();
+                    if (TimeSpan.TryParseExact(endTimeText, @"hh\:mm", System.Globalization.CultureInfo.InvariantCulture, out TimeSpan parsedEnd) && !(settings.Use12HourClock && parsedEnd.Hours >= 1 && parsedEnd.Hours <= 12))
                     {
                         endTime = parsedEnd;
                     }
@@ -219,8 +222,6 @@ namespace OutfitManager.Views
                     else
                     {
                         // If 12-hour mode, allow typing "3:00" and choose AM/PM
-                        var settingsSvc = new SettingsService();
-                        var settings = settingsSvc.LoadSettings();
                         if (settings.Use12HourClock && Regex.IsMatch(endTimeText, @"^\d{1,2}:\d{2}$"))
                         {
                             var selected = EndAmPmCombo.SelectedItem as ComboBoxItem;
@@ -334,10 +335,11 @@ namespace OutfitManager.Views
                 string currentText = textBox.Text;
                 int cursorPos = textBox.SelectionStart;
 
-                // After exactly two characters with the caret at the end, the colon is inserted
+                // After exactly two digits with the caret at the end, the colon is inserted
                 // before the new digit. For example, "12" plus "3" becomes "12:3" with the caret
-                // at 4. Handled stops WPF from inserting the digit a second time.
-                if (currentText.Length == 2 && cursorPos == 2)
+                // at 4, while "9:" plus "3" stays "9:3". Handled stops WPF from inserting the
+                // digit a second time.
+                if (currentText.Length == 2 && cursorPos == 2 && !currentText.Contains(':'))
                 {
                     textBox.Text = currentText + ":" + e.Text;
                     textBox.SelectionStart = 4;
