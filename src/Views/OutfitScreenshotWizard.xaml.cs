@@ -218,11 +218,12 @@ namespace OutfitManager.Views
             OutfitNameInput.Text = outfit.Name;
             TagInputControl.SetTagsFromString(outfit.Tags ?? string.Empty);
             
-            // Select category
+            // Select category; the previous outfit's choice is cleared first
+            CategoryComboBox.SelectedItem = null;
             if (!string.IsNullOrEmpty(outfit.CategoryName))
             {
                 // Categories are matched by name, not Id. When the outfit has no category or
-                // nothing matches, the combo box keeps its current selection.
+                // nothing matches, the combo box is left with no selection.
                 var categoryItem = CategoryComboBox.Items.Cast<ComboBoxItem>()
                     .FirstOrDefault(i => (i.Tag as Category)?.Name == outfit.CategoryName);
                 if (categoryItem != null)
@@ -267,12 +268,12 @@ namespace OutfitManager.Views
         {
             try
             {
-                // A later detection replaces the earlier path. Crop, reset and skip all read this
-                // field.
-                _detectedScreenshotPath = filePath;
-                
                 // Load image into cropper
                 CropControl.LoadImage(filePath);
+
+                // A later detection that loads replaces the earlier path. Crop, reset and skip all
+                // read this field.
+                _detectedScreenshotPath = filePath;
                 
                 // Show crop section AND metadata section at the same time
                 InstructionSection.Visibility = Visibility.Collapsed;
@@ -286,9 +287,10 @@ namespace OutfitManager.Views
                 // Load image into crop control
                 CropControl.LoadImage(filePath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Silent error handling
+                MessageBox.Show($"Could not load the screenshot:\n\n{ex.Message}", "Screenshot Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -327,9 +329,10 @@ namespace OutfitManager.Views
                 // Crop applied - metadata section is now always visible, so just enable Next
                 NextButton.IsEnabled = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Silent error handling
+                MessageBox.Show($"Error cropping the screenshot: {ex.Message}", "Crop Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -367,6 +370,9 @@ namespace OutfitManager.Views
 
         private async void Next_Click(object sender, RoutedEventArgs e)
         {
+            // Disabled while this outfit is saved, so a second click cannot advance twice;
+            // LoadCurrentOutfit leaves it disabled for the next outfit.
+            NextButton.IsEnabled = false;
             try
             {
                 // Convert cropped image bytes to base64
@@ -437,9 +443,12 @@ namespace OutfitManager.Views
                     LoadCurrentOutfit();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Silent error handling
+                // The wizard stays on this outfit, so Next can be tried again.
+                NextButton.IsEnabled = true;
+                MessageBox.Show($"Error saving outfit: {ex.Message}", "Save Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -592,8 +601,8 @@ namespace OutfitManager.Views
 
         /// <summary>
         /// Order is category, name, then up to two tags. Example: category "Party", name
-        /// "Red/Dress", tags "summer,beach,red" give "Party_Red_Dress_summer_beach". Only the name
-        /// and the tags go through CleanFileName.
+        /// "Red/Dress", tags "summer,beach,red" give "Party_Red_Dress_summer_beach". The category,
+        /// the name and the tags all go through CleanFileName.
         /// </summary>
         private string GenerateSuggestedFileName()
         {
@@ -607,7 +616,7 @@ namespace OutfitManager.Views
             // Add category if available
             if (!string.IsNullOrEmpty(CurrentOutfit.CategoryName))
             {
-                parts.Insert(0, CurrentOutfit.CategoryName);
+                parts.Insert(0, CleanFileName(CurrentOutfit.CategoryName));
             }
             
             // Add first few tags if they exist

@@ -124,10 +124,11 @@ namespace OutfitManager.Views
         {
             try
             {
-                _detectedScreenshotPath = filePath;
-
                 // Load image into crop control
                 CropControl.LoadImage(filePath);
+
+                // Kept only once the image has loaded, so a failed detection leaves the earlier one
+                _detectedScreenshotPath = filePath;
 
                 // Switch to crop section
                 InstructionSection.Visibility = Visibility.Collapsed;
@@ -137,8 +138,10 @@ namespace OutfitManager.Views
                 StatusText.Text = "✅ Screenshot detected!";
                 CropControl.LoadImage(filePath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show($"Could not load the screenshot:\n\n{ex.Message}", "Screenshot Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -171,8 +174,10 @@ namespace OutfitManager.Views
                 // Enable Next button
                 NextButton.IsEnabled = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show($"Error cropping the screenshot: {ex.Message}", "Crop Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -202,6 +207,9 @@ namespace OutfitManager.Views
 
         private async void Next_Click(object sender, RoutedEventArgs e)
         {
+            // Disabled while this room is saved, so a second click cannot advance twice;
+            // LoadCurrentRoom leaves it disabled for the next room.
+            NextButton.IsEnabled = false;
             try
             {
                 // Save cropped screenshot if available
@@ -214,7 +222,8 @@ namespace OutfitManager.Views
                 CurrentRoom.Name = RoomNameInput.Text;
                 CurrentRoom.Tags = TagInputControl.GetTagsString();
                 // With no category selected this cast throws. Name and Tags are already written to
-                // the in-memory room, and the catch keeps the wizard on this room unsaved.
+                // the in-memory room, and the catch keeps the wizard on this room unsaved and tells
+                // the user.
                 CurrentRoom.Category = (RoomCategory)CategoryComboBox.SelectedItem;
                 CurrentRoom.IsFavorite = FavoriteCheckBox.IsChecked ?? false;
 
@@ -242,8 +251,11 @@ namespace OutfitManager.Views
                     LoadCurrentRoom();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                NextButton.IsEnabled = true;
+                MessageBox.Show($"Error saving room: {ex.Message}", "Save Error",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -35,13 +35,14 @@ namespace OutfitManager.Views
             
             // Works on a copy of the incoming settings so edits made here do not reach the
             // caller's object until Save, Close or Reset Confirmations copy the four folder and
-            // auto-scan fields back and store the caller's settings.
+            // auto-scan fields and the last scan time back and store the caller's settings.
             Settings = new Settings
             {
                 DefaultAvatarFolder = currentSettings.DefaultAvatarFolder,
                 DefaultRoomFolder = currentSettings.DefaultRoomFolder,
                 AutoScanOnStartup = currentSettings.AutoScanOnStartup,
-                AutoScanRoomsOnStartup = currentSettings.AutoScanRoomsOnStartup
+                AutoScanRoomsOnStartup = currentSettings.AutoScanRoomsOnStartup,
+                LastScanTime = currentSettings.LastScanTime
             };
 
             DataContext = Settings;
@@ -326,8 +327,8 @@ namespace OutfitManager.Views
         }
 
         /// <summary>
-        /// Only the fields this dialog shows reach the program's settings, which are then stored in
-        /// settings.json and the database.
+        /// Only the fields this dialog shows, and the last scan time its scan sets, reach the
+        /// program's settings, which are then stored in settings.json and the database.
         /// </summary>
         private void StoreSettings()
         {
@@ -335,6 +336,7 @@ namespace OutfitManager.Views
             _currentSettings.DefaultRoomFolder = Settings.DefaultRoomFolder;
             _currentSettings.AutoScanOnStartup = Settings.AutoScanOnStartup;
             _currentSettings.AutoScanRoomsOnStartup = Settings.AutoScanRoomsOnStartup;
+            _currentSettings.LastScanTime = Settings.LastScanTime;
             _storeSettings();
         }
 

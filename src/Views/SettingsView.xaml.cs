@@ -645,9 +645,11 @@ namespace OutfitManager.Views
                 // Scan for each avatar's outfits
                 foreach (var avatar in ViewModel.Avatars)
                 {
-                    // Every avatar is scanned against the same default folder. foldersScanned
-                    // therefore counts avatars with a usable folder, not distinct folders.
-                    string folderPath = ViewModel.Settings.DefaultAvatarFolder;
+                    // Each avatar is scanned against its own outfit folder, and only the first
+                    // avatar falls back to the default folder, as in the startup scan, so a file
+                    // is added to one avatar. foldersScanned counts avatars with a usable folder.
+                    string folderPath = !string.IsNullOrEmpty(avatar.OutfitFolderPath) ? avatar.OutfitFolderPath
+                        : avatar == ViewModel.Avatars.First() ? ViewModel.Settings.DefaultAvatarFolder : string.Empty;
                     if (!string.IsNullOrEmpty(folderPath) && Directory.Exists(folderPath))
                     {
                         foldersScanned++;
@@ -1333,7 +1335,7 @@ namespace OutfitManager.Views
                         }
 
                         // Check if the name actually changed
-                        if (string.Equals(categoryToUpdate.Name, categoryName, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(categoryToUpdate.Name, categoryName, StringComparison.Ordinal))
                         {
                             ShowCategorySuccessDialog("No Changes", $"Category '{categoryName}' remains unchanged.", isAdd: false);
                             return;
@@ -2337,7 +2339,8 @@ namespace OutfitManager.Views
 
         /// <summary>
         /// This is async void because it is called from LoadSection. The panel is only added after
-        /// the category query finishes, so the section appears once the counts are ready.
+        /// the category query finishes, so the section appears once the counts are ready, and
+        /// only when no other section has been shown meanwhile.
         /// </summary>
         private async void LoadDatabaseSection()
         {
@@ -2566,7 +2569,10 @@ namespace OutfitManager.Views
                 async () => await RebuildDatabase());
             panel.Children.Add(rebuildCard);
 
-            ContentPanel.Children.Add(panel);
+            if (ContentPanel.Children.Count == 0)
+            {
+                ContentPanel.Children.Add(panel);
+            }
         }
 
         private Border CreateDatabaseActionCard(string title, string description, string buttonText, Color buttonColor, Func<Task> onAction)
