@@ -105,9 +105,8 @@ namespace OutfitManager.Dialogs
             TitleText.Text = "Cache Cleared";
             IconText.Text = "✅";
             
-            // This reads the size after clearing; it only shows the freed amount if the service
-            // still reports the earlier value.
-            string cacheSizeText = cacheService.GetFormattedCacheSize();
+            // The size the service read just before it deleted the file.
+            string cacheSizeText = cacheService.GetFormattedCacheSize(cacheService.ClearedSize);
             
             MessageText.Text = $"Cache cleared successfully!\n\n" +
                               $"Freed up: {cacheSizeText}\n\n" +

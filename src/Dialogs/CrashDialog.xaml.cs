@@ -103,8 +103,7 @@ namespace OutfitManager.Dialogs
                 return "No stack trace available";
             
             // Replace sensitive paths while keeping useful information
-            var sanitized = stackTrace
-                .Replace(@"C:\Users\", @"C:\Users\[USER]\") // User folders
+            var sanitized = Regex.Replace(stackTrace, @"C:\\Users\\[^\\\r\n]+\\", @"C:\Users\[USER]\") // User folders
                 .Replace(@"C:\Program Files\", @"C:\Program Files\") // Keep Program Files
                 .Replace(@"C:\Program Files (x86)\", @"C:\Program Files (x86)\") // Keep Program Files (x86)
                 .Replace(@"C:\Windows\", @"C:\Windows\") // Keep Windows
@@ -148,6 +147,9 @@ namespace OutfitManager.Dialogs
                 {
                     var originalContent = button.Content;
                     button.Content = "✓ Copied!";
+                    // Disabled while it shows "Copied", so a repeat click cannot take that text
+                    // as the original content.
+                    button.IsEnabled = false;
                     
                     // Reset button after 2 seconds
                     var timer = new System.Windows.Threading.DispatcherTimer
@@ -158,6 +160,7 @@ namespace OutfitManager.Dialogs
                     timer.Tick += (s, args) =>
                     {
                         button.Content = originalContent;
+                        button.IsEnabled = true;
                         timer.Stop();
                     };
                     timer.Start();
@@ -187,6 +190,9 @@ namespace OutfitManager.Dialogs
                 {
                     var originalContent = button.Content;
                     button.Content = "✓ Copied!";
+                    // Disabled while it shows "Copied", so a repeat click cannot take that text
+                    // as the original content.
+                    button.IsEnabled = false;
                     
                     // Reset button after 2 seconds
                     var timer = new System.Windows.Threading.DispatcherTimer
@@ -196,6 +202,7 @@ namespace OutfitManager.Dialogs
                     timer.Tick += (s, args) =>
                     {
                         button.Content = originalContent;
+                        button.IsEnabled = true;
                         timer.Stop();
                     };
                     timer.Start();

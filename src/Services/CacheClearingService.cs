@@ -13,6 +13,11 @@ namespace OutfitManager.Services
     {
         private readonly string _cachePath;
 
+        /// <summary>
+        /// Size in bytes of the cache file removed by the last successful ClearCacheAsync.
+        /// </summary>
+        public long ClearedSize { get; private set; }
+
         public CacheClearingService()
         {
             // Cache file is located at: C:\Users\User\Documents\3DXChat\Cache\Avatars.cache
@@ -58,11 +63,11 @@ namespace OutfitManager.Services
         /// <summary>
         /// Get formatted cache size string
         /// </summary>
-        public string GetFormattedCacheSize()
+        public string GetFormattedCacheSize(long? sizeInBytes = null)
         {
             // Divides by 1024 until the value is under 1024 or the unit reaches GB. 1,572,864
-            // bytes becomes "1.5 MB".
-            long bytes = GetCacheSize();
+            // bytes becomes "1.5 MB". Without a size, the cache file's current size is used.
+            long bytes = sizeInBytes ?? GetCacheSize();
             if (bytes == 0)
                 return "0 Bytes";
 
@@ -93,6 +98,7 @@ namespace OutfitManager.Services
                     return false;
                 }
 
+                long size = GetCacheSize();
                 await Task.Run(() =>
                 {
                     // Try to delete multiple times in case file is locked
@@ -111,6 +117,7 @@ namespace OutfitManager.Services
                     }
                 });
 
+                ClearedSize = size;
                 return true;
             }
             catch

@@ -37,8 +37,7 @@ public class ErrorLoggingService : IErrorLoggingService
             return "No stack trace available";
             
         // Replace file paths with generic placeholders
-        var sanitized = stackTrace
-            .Replace("C:\\Users\\", "C:\\Users\\[USER]\\")
+        var sanitized = System.Text.RegularExpressions.Regex.Replace(stackTrace, @"C:\\Users\\[^\\\r\n]+\\", @"C:\Users\[USER]\")
             .Replace("C:\\Program Files\\", "C:\\Program Files\\")
             .Replace("C:\\Program Files (x86)\\", "C:\\Program Files (x86)\\")
             .Replace("C:\\Windows\\", "C:\\Windows\\");

@@ -28,8 +28,8 @@ namespace OutfitManager.Services
             
             _monitoringStartTime = DateTime.Now;
             
-            // Calling StartMonitoring again replaces the watcher field without disposing the
-            // previous watcher.
+            // Calling StartMonitoring again first stops and disposes the previous watcher.
+            StopMonitoring();
             _watcher = new FileSystemWatcher(folderPath)
             {
                 Filter = "*.png",

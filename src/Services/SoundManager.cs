@@ -67,9 +67,10 @@ namespace OutfitManager.Services
                 // Create temp file path
                 var tempPath = Path.Combine(Path.GetTempPath(), $"OutfitMgr_{Guid.NewGuid()}_{soundFileName}");
                 
+                using (var resourceStream = resourceInfo.Stream)
                 using (var fileStream = File.Create(tempPath))
                 {
-                    resourceInfo.Stream.CopyTo(fileStream);
+                    resourceStream.CopyTo(fileStream);
                 }
                 
                 // Create a new MediaPlayer instance for each sound to allow overlapping
@@ -80,12 +81,18 @@ namespace OutfitManager.Services
                     IsMuted = false
                 };
                 
-                // The player is removed from the active list only when playback ends, not on
-                // failure.
+                // The player is closed and removed from the active list when playback ends or
+                // fails.
                 player.MediaFailed += (s, e) => 
                 {
-                    // Clean up temp file on failure
+                    // Clean up on failure
+                    try { player.Close(); } catch { }
                     try { File.Delete(tempPath); } catch { }
+                    
+                    lock (_playersLock)
+                    {
+                        _activePlayers.Remove(player);
+                    }
                 };
                 
                 player.MediaEnded += (s, e) =>

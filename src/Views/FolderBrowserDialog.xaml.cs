@@ -29,17 +29,21 @@ namespace OutfitManager.Views
                 var drives = DriveInfo.GetDrives().Where(d => d.IsReady).ToList();
                 foreach (var drive in drives)
                 {
-                    var driveItem = new TreeViewItem
+                    try
                     {
-                        Header = $"{drive.Name} ({drive.VolumeLabel})",
-                        Tag = drive.RootDirectory.FullName
-                    };
-                    
-                    // Add a dummy item to show expand arrow
-                    driveItem.Items.Add(new TreeViewItem { Header = "Loading..." });
-                    driveItem.Expanded += DriveItem_Expanded;
-                    
-                    FolderTreeView.Items.Add(driveItem);
+                        var driveItem = new TreeViewItem
+                        {
+                            Header = $"{drive.Name} ({drive.VolumeLabel})",
+                            Tag = drive.RootDirectory.FullName
+                        };
+                        
+                        // Add a dummy item to show expand arrow
+                        driveItem.Items.Add(new TreeViewItem { Header = "Loading..." });
+                        driveItem.Expanded += DriveItem_Expanded;
+                        
+                        FolderTreeView.Items.Add(driveItem);
+                    }
+                    catch { } // Skip drives we can't read
                 }
             }
             catch (Exception ex)

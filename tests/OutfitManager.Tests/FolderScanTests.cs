@@ -42,4 +42,22 @@ public class FolderScanTests : TempDataTest
         Assert.Equal([known], third.UpdatedFiles);
         Assert.Equal([fresh], third.SkippedFiles);
     }
+
+    [Fact]
+    public async Task ScreenshotMonitor_StartedAgain_ReportsEachScreenshotOnce()
+    {
+        var folder = Path.Combine(Root, "Screenshots");
+        Directory.CreateDirectory(folder);
+        var detected = new System.Collections.Concurrent.ConcurrentBag<string>();
+        using var monitor = new ScreenshotMonitorService();
+        monitor.ScreenshotDetected += (_, path) => detected.Add(path);
+        monitor.StartMonitoring(folder);
+        monitor.StartMonitoring(folder); // e.g. after the folder setting changed
+
+        await Task.Delay(100);
+        var shot = Path.Combine(folder, "shot.png");
+        File.WriteAllBytes(shot, [1, 2, 3]);
+        await Task.Delay(2000);
+        Assert.Equal([shot], detected);
+    }
 }
