@@ -21,12 +21,13 @@ namespace OutfitManager.Converters
         }
 
         /// <summary>
-        /// Reads the selected item's Tag back into a category. A missing, empty or unparsable tag
-        /// gives null, so the bound property gets cleared rather than kept.
+        /// Reads the selected item's Tag, or the name itself as Convert gives it (a SelectedValue
+        /// with SelectedValuePath="Tag", or string items), back into a category. A missing, empty
+        /// or unparsable tag gives null, so the bound property gets cleared rather than kept.
         /// </summary>
         public object? ConvertBack(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is System.Windows.Controls.ComboBoxItem item && item.Tag is string tag)
+            if ((value is System.Windows.Controls.ComboBoxItem item ? item.Tag : value) is string tag)
             {
                 if (string.IsNullOrEmpty(tag)) return null;
                 // TryParse is case-sensitive here and also accepts numeric strings.

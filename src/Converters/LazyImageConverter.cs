@@ -25,10 +25,13 @@ namespace OutfitManager.Converters
         {
             if (value is string base64String && !string.IsNullOrEmpty(base64String))
             {
-                // Check if image is already cached
-                if (_imageCache.TryGetValue(base64String, out BitmapImage cachedImage))
+                // Check if image is already cached; background loads write under the same lock
+                lock (_imageCache)
                 {
-                    return cachedImage;
+                    if (_imageCache.TryGetValue(base64String, out BitmapImage cachedImage))
+                    {
+                        return cachedImage;
+                    }
                 }
 
                 // Load image asynchronously
@@ -157,10 +160,14 @@ namespace OutfitManager.Converters
         
         public static void PreloadImage(string base64String)
         {
-            // This check is made without the lock and may race with a background load, which can
-            // at most repeat the load.
-            if (!string.IsNullOrEmpty(base64String) && !_imageCache.ContainsKey(base64String))
+            if (!string.IsNullOrEmpty(base64String))
             {
+                // Checked under the lock background loads write under; a load that finishes just
+                // after the check can at most be repeated.
+                lock (_imageCache)
+                {
+                    if (_imageCache.ContainsKey(base64String)) return;
+                }
                 _ = Task.Run(() => LoadImageAsync(base64String));
             }
         }

@@ -76,14 +76,14 @@ public class FolderScanService
 
         try
         {
-            // Get all .avatar files in the folder and subfolders
-            var avatarFiles = Directory.GetFiles(folderPath, "*.avatar", SearchOption.AllDirectories);
-            // Set before the lookup is built. Two existing outfits whose paths differ only in case
-            // make ToDictionary throw, and the catch then returns with only this count filled.
+            // Get all .avatar files in the folder and subfolders, passing over subfolders that
+            // cannot be read
+            var avatarFiles = Directory.GetFiles(folderPath, "*.avatar", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 });
             result.TotalFilesFound = avatarFiles.Length;
             
-            // Create a lookup for existing outfits by file path
-            var existingFiles = existingOutfits.ToDictionary(o => o.AvatarFilePath.ToLowerInvariant(), o => o);
+            // Create a lookup for existing outfits by file path; of two whose paths differ only in
+            // case, the first is kept
+            var existingFiles = existingOutfits.DistinctBy(o => o.AvatarFilePath.ToLowerInvariant()).ToDictionary(o => o.AvatarFilePath.ToLowerInvariant(), o => o);
 
             foreach (var filePath in avatarFiles)
             {

@@ -48,6 +48,7 @@ namespace OutfitManager.ViewModels
         
         private bool _isInitialized = false;
         private bool _isDataLoaded = false;
+        private int _filterOutfitsCalls;
         private string? _selectedCategoryName;
         private SortOption _selectedSortOption = SortOption.NameAsc;
 
@@ -532,10 +533,6 @@ namespace OutfitManager.ViewModels
             }
         }
 
-        /// <summary>
-        /// No SaveData call is made here, so on the JSON path an edit is written only by the next
-        /// save triggered elsewhere.
-        /// </summary>
         private async void EditOutfit(Outfit outfit)
         {
             if (outfit == null || SelectedAvatar == null) return;
@@ -550,6 +547,8 @@ namespace OutfitManager.ViewModels
                 {
                     await _databaseService.UpdateOutfitAsync(outfit);
                 }
+                
+                SaveData();
             }
         }
 
@@ -750,6 +749,7 @@ namespace OutfitManager.ViewModels
                             await _databaseService.AddOutfitForAvatarAsync(targetAvatar.Id, outfit);
                         }
                     }
+                    SaveData();
                 }
                 
                 FilterOutfits();
@@ -819,6 +819,7 @@ namespace OutfitManager.ViewModels
                 if (totalNewOutfits > 0)
                 {
                     FilterOutfits();
+                    SaveData();
                     // LastScanTime only advances when something was found. A scan that finds
                     // nothing leaves the cutoff unchanged, so the next run rechecks the same
                     // window.
@@ -1087,6 +1088,7 @@ namespace OutfitManager.ViewModels
                         {
                             _databaseService = _databaseManager.GetDatabaseService();
                             LoadDataFromDatabaseSync();
+                            _isInitialized = true;
                         }
                         else
                         {
@@ -1117,6 +1119,7 @@ namespace OutfitManager.ViewModels
                     
                     _databaseService = _databaseManager.GetDatabaseService();
                     LoadDataFromDatabaseSync();
+                    _isInitialized = true;
                 }
             }
             catch (Exception ex)
@@ -1378,6 +1381,7 @@ namespace OutfitManager.ViewModels
                 }
 
                 _isDataLoaded = true;
+                _isInitialized = true;
 
                 // Apply filtering to show outfits
                 FilterOutfits();
@@ -1520,7 +1524,7 @@ namespace OutfitManager.ViewModels
         /// <summary>
         /// Returns without writing until _isDataLoaded is set, so a save fired during startup
         /// cannot overwrite stored data with empty collections. As async void, exceptions from
-        /// either path end in the empty catch.
+        /// either path end in the catch, which shows them in an error toast.
         /// </summary>
         public async void SaveData()
         {
@@ -1542,7 +1546,7 @@ namespace OutfitManager.ViewModels
             }
             catch (Exception ex)
             {
-                // Silently fail to avoid interrupting user experience
+                ToastNotificationService.Instance.ShowError($"Failed to save data: {ex.Message}");
             }
         }
 
@@ -1764,11 +1768,13 @@ namespace OutfitManager.ViewModels
         /// <summary>
         /// Rebuilds FilteredOutfits from the selected avatar's outfits. Filters run in this order:
         /// linked versions, search text, category, favorites, then sorting. Because this is async
-        /// void and awaits the version lookup, two quick calls can finish out of order, and the
-        /// later completion wins. With no avatar selected the result is empty.
+        /// void and awaits the version lookup, two quick calls can finish out of order; a call
+        /// that a later one has overtaken leaves the list to it. With no avatar selected the
+        /// result is empty.
         /// </summary>
         public async void FilterOutfits()
         {
+            var filterCall = ++_filterOutfitsCalls;
             DebugLogger.LogInfo($"FilterOutfits called. SelectedAvatar: {(SelectedAvatar != null ? SelectedAvatar.Name : "null")}");
             
             // Get outfits from selected avatar or an empty collection if no avatar selected
@@ -1833,6 +1839,7 @@ namespace OutfitManager.ViewModels
             filtered = ApplySorting(filtered);
 
             var finalFiltered = filtered.ToList();
+            if (filterCall != _filterOutfitsCalls) return;
 
             // A new collection is assigned instead of refilling the old one, so bindings pick it
             // up through the property change. The extra notify on the next line raises the event a
