@@ -721,6 +721,7 @@ namespace OutfitManager.ViewModels
             // The dialog copies the fields it shows onto _settings and stores them through SaveSettings.
             var settingsDialog = new SettingsDialog(_settings, allOutfits, Rooms, AllEvents, SaveSettings);
             settingsDialog.Owner = Application.Current.MainWindow;
+            var roomCount = Rooms.Count;
             if (settingsDialog.ShowDialog() == true)
             {
                 FilterOutfits();
@@ -749,10 +750,17 @@ namespace OutfitManager.ViewModels
                             await _databaseService.AddOutfitForAvatarAsync(targetAvatar.Id, outfit);
                         }
                     }
-                    SaveData();
                 }
                 
                 FilterOutfits();
+            }
+
+            // The room scan adds to Rooms whatever the dialog's result; these rooms and the
+            // scanned outfits are stored here, once.
+            if (Rooms.Count > roomCount || settingsDialog.NewOutfits.Count > 0)
+            {
+                FilterRooms();
+                SaveData();
             }
         }
 
