@@ -59,8 +59,8 @@ namespace OutfitManager.Dialogs
             {
                 // More aggressive database connection closure with retries
                 UpdateStatus("Closing database connections...", 5);
-                // Every delay below takes the token, so pressing Cancel during a wait throws
-                // OperationCanceledException and ends in the "cancelled" message.
+                // Every delay below takes the token, so pressing Cancel during a wait before the
+                // rename throws OperationCanceledException and ends in the "cancelled" message.
                 await Task.Delay(300, token);
 
                 // Force connection pool cleanup multiple times
@@ -127,6 +127,9 @@ namespace OutfitManager.Dialogs
                                 // only try to delete tempPath.
                                 File.Move(_backupFilePath, tempPath);
                                 renamed = true;
+                                // The backup is gone from its place now, so Cancel no longer
+                                // applies: without a source Cancel_Click does nothing.
+                                _cancellationTokenSource = null;
                                 UpdateStatus("File renamed, cleaning up...", 80);
                                 
                                 // After rename, wait longer before trying to delete
@@ -183,7 +186,9 @@ namespace OutfitManager.Dialogs
                             continue;
                         }
                     }
-                    catch (IOException ioEx) when (ioEx.Message.Contains("being used by another process") || ioEx.Message.Contains("locked"))
+                    // Sharing (0x80070020) and lock (0x80070021) violations are matched by code, as
+                    // the message text follows the system's language.
+                    catch (IOException ioEx) when (ioEx.HResult == unchecked((int)0x80070020) || ioEx.HResult == unchecked((int)0x80070021))
                     {
                         if (attempt < maxRetries - 1)
                         {
@@ -251,7 +256,8 @@ namespace OutfitManager.Dialogs
         }
 
         /// <summary>
-        /// Opens and closes a read-only connection to the database file to release pooled connections
+        /// Opens and closes a read-only connection to the database file, then clears its pool to
+        /// release pooled connections
         /// </summary>
         private void ForceCloseConnections(string dbPath)
         {
@@ -272,6 +278,9 @@ namespace OutfitManager.Dialogs
                         cmd.ExecuteScalar();
                     }
                     connection.Close();
+                    // A closed connection goes back to the pool and keeps the file open; clearing
+                    // the pool for this connection string releases it.
+                    SqliteConnection.ClearPool(connection);
                 }
 
                 // Wait for any pent-up operations

@@ -57,7 +57,8 @@ namespace OutfitManager.Dialogs
                 {
                     // Step 3: Clear JSON files
                     StatusText.Text = "Clearing JSON files...";
-                    _migrationService.ClearJsonFilesAfterMigrationAsync();
+                    // Runs synchronously despite its name; false means the files could not be cleared.
+                    var cleared = _migrationService.ClearJsonFilesAfterMigrationAsync();
                     
                     StatusText.Text = "✅ Migration completed successfully! Click 'Continue' to proceed.";
                     StatusText.Foreground = System.Windows.Media.Brushes.LightGreen;
@@ -67,7 +68,8 @@ namespace OutfitManager.Dialogs
                     StartButton.Click -= StartMigration_Click;
                     StartButton.Click += Continue_Click;
                     
-                    MessageBox.Show("Migration completed successfully!\n\nYour data has been migrated to SQLite database.\nJSON files have been backed up and cleared.", 
+                    MessageBox.Show("Migration completed successfully!\n\nYour data has been migrated to SQLite database.\n" +
+                        (cleared ? "JSON files have been backed up and cleared." : "JSON files have been backed up, but could not be cleared."), 
                         "Migration Complete", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else

@@ -389,7 +389,9 @@ namespace OutfitManager.Services
                     if (!File.Exists(backupFilePath))
                         return;
                 }
-                catch (IOException ioEx) when (ioEx.Message.Contains("being used by another process") || ioEx.Message.Contains("locked"))
+                // Sharing (0x80070020) and lock (0x80070021) violations are matched by code, as the
+                // message text follows the system's language.
+                catch (IOException ioEx) when (ioEx.HResult == unchecked((int)0x80070020) || ioEx.HResult == unchecked((int)0x80070021))
                 {
                     if (attempt < maxAttempts - 1)
                     {
@@ -422,8 +424,9 @@ namespace OutfitManager.Services
         }
 
         /// <summary>
-        /// Opens and closes a read-only connection to the file and swallows every error. It cannot
-        /// close connections held elsewhere.
+        /// Opens a read-only connection to the file, then empties the pool for that connection
+        /// string, which also closes the idle connections ValidateDatabase left there, and swallows
+        /// every error. It cannot close connections held elsewhere.
         /// </summary>
         private void ForceCloseConnections(string dbPath)
         {
@@ -440,8 +443,9 @@ namespace OutfitManager.Services
                         command.ExecuteScalar();
                     }
 
-                    // Close connection explicitly
+                    // Close connection explicitly; clearing the pool keeps it from holding the file open
                     connection.Close();
+                    SqliteConnection.ClearPool(connection);
                 }
 
                 System.Threading.Thread.Sleep(50);

@@ -33,8 +33,8 @@ public class DataManager
     /// </summary>
     public AppData LoadData()
     {
-        // Any read or parse failure is swallowed and yields an empty AppData, so the next save
-        // replaces an unreadable file.
+        // A read or parse failure is passed on to the caller rather than read as an empty AppData,
+        // so a later save cannot replace the user's data with nothing.
         try
         {
             if (File.Exists(_dataFilePath))
@@ -47,6 +47,7 @@ public class DataManager
         }
         catch (Exception)
         {
+            throw;
         }
         return new AppData();
     }
@@ -72,12 +73,12 @@ public class DataManager
                 WriteIndented = true
             });
 
-            // Overwrites the whole file. Errors are swallowed and the caller gets no signal that
-            // the save failed.
+            // Overwrites the whole file. A failed write is passed on to the caller.
             File.WriteAllText(_dataFilePath, json);
         }
         catch (Exception)
         {
+            throw;
         }
     }
 
@@ -97,6 +98,7 @@ public class DataManager
         }
         catch (Exception)
         {
+            throw;
         }
     }
 }

@@ -50,7 +50,8 @@ namespace OutfitManager.Services
             // Check if JSON files exist and have actual data
             string dataDir = Path.GetDirectoryName(_databasePath)!;
 
-            string appDataPath = Path.Combine(dataDir, "appdata.json");
+            // DataManager keeps appdata.json in the app folder, one level above Data.
+            string appDataPath = Path.Combine(dataDir, "..", "appdata.json");
             if (File.Exists(appDataPath))
             {
                 var fileInfo = new FileInfo(appDataPath);

@@ -260,16 +260,18 @@ namespace OutfitManager.Services
             // Errors from the legacy file are swallowed so the other migrated data is still saved.
             try
             {
-                string legacyPath = Path.Combine(_dataDirectory, "appdata.json");
+                // DataManager keeps appdata.json in the app folder, one level above Data.
+                string legacyPath = Path.Combine(_dataDirectory, "..", "appdata.json");
                 
                 if (!File.Exists(legacyPath))
                     return;
 
-                // Check if we already have data in the database
-                bool hasData = await context.Avatars.AnyAsync();
+                // Check if we already have data in the database, counting what the earlier steps
+                // added but have not saved yet
+                bool hasData = context.Avatars.Local.Any() || await context.Avatars.AnyAsync();
                 if (!hasData)
                 {
-                    hasData = await context.Events.AnyAsync();
+                    hasData = context.Events.Local.Any() || await context.Events.AnyAsync();
                 }
 
                 // Only migrate if database is empty
@@ -282,7 +284,7 @@ namespace OutfitManager.Services
                     {
                         foreach (var avatar in appData.Avatars)
                         {
-                            if (!await context.Avatars.AnyAsync(a => a.Id == avatar.Id))
+                            if (!context.Avatars.Local.Any(a => a.Id == avatar.Id) && !await context.Avatars.AnyAsync(a => a.Id == avatar.Id))
                             {
                                 context.Avatars.Add(avatar);
                             }
@@ -293,7 +295,7 @@ namespace OutfitManager.Services
                     {
                         foreach (var evt in appData.Events)
                         {
-                            if (!await context.Events.AnyAsync(e => e.Id == evt.Id))
+                            if (!context.Events.Local.Any(e => e.Id == evt.Id) && !await context.Events.AnyAsync(e => e.Id == evt.Id))
                             {
                                 context.Events.Add(evt);
                             }
@@ -304,7 +306,7 @@ namespace OutfitManager.Services
                     {
                         foreach (var room in appData.Rooms)
                         {
-                            if (!await context.Rooms.AnyAsync(r => r.Id == room.Id))
+                            if (!context.Rooms.Local.Any(r => r.Id == room.Id) && !await context.Rooms.AnyAsync(r => r.Id == room.Id))
                             {
                                 context.Rooms.Add(room);
                             }

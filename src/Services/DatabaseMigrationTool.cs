@@ -20,9 +20,9 @@ namespace OutfitManager.Services
         /// </summary>
         public static void RunMigration(DbContextOptions<OutfitManagerDbContext> options)
         {
-            // Every exception from any step is swallowed here, and there is no transaction, so a
-            // failure partway through keeps the steps already done and skips the rest. Each step
-            // checks before it changes anything, so the next startup can run it all again and
+            // An exception from any step is passed on to the caller, and there is no transaction,
+            // so a failure partway through keeps the steps already done and skips the rest. Each
+            // step checks before it changes anything, so the next startup can run it all again and
             // carry on.
             try
             {
@@ -32,8 +32,8 @@ namespace OutfitManager.Services
                 // With the default open mode, Microsoft.Data.Sqlite creates the file if it is
                 // missing. In that case the Outfits, Events and Settings steps find no tables and
                 // do nothing, while the Categories and DeletedDefaultCategories tables are created
-                // and seeded. If the Data folder does not exist, Open throws, and the catch below
-                // ends the run.
+                // and seeded. If the Data folder does not exist, Open throws and the run ends with
+                // that error.
                 using (var connection = new SqliteConnection($"Data Source={databasePath}"))
                 {
                     connection.Open();
@@ -127,7 +127,9 @@ namespace OutfitManager.Services
                         int categoriesAdded = 0;
                         // Seeding checks the user's deletions before checking whether the category
                         // exists. That order keeps a default the user removed from being added
-                        // again on every start. Both checks match by Name, not by Id.
+                        // again on every start. The deletion check matches by Name; the existence
+                        // check by Name or Id, so a renamed default is not inserted again under
+                        // its taken Id.
                         foreach (var category in defaultCategories)
                         {
                             // Check if category was deleted by user
@@ -147,13 +149,15 @@ namespace OutfitManager.Services
                             }
                             
                             // Check if category already exists
-                            cmd.CommandText = "SELECT COUNT(*) FROM Categories WHERE Name = @Name;";
+                            cmd.CommandText = "SELECT COUNT(*) FROM Categories WHERE Name = @Name OR Id = @Id;";
                             cmd.Parameters.Clear();
                             var nameParam = cmd.CreateParameter();
                             nameParam.ParameterName = "@Name"; nameParam.Value = category.Item2; cmd.Parameters.Add(nameParam);
+                            var existingIdParam = cmd.CreateParameter();
+                            existingIdParam.ParameterName = "@Id"; existingIdParam.Value = category.Item1; cmd.Parameters.Add(existingIdParam);
                             
-                            // A category that already exists under this name is left unchanged, so
-                            // its edited colour, icon or order is kept.
+                            // A category that already exists under this name or Id is left
+                            // unchanged, so its edited name, colour, icon or order is kept.
                             int exists = Convert.ToInt32(cmd.ExecuteScalar());
                             
                             if (exists == 0)
@@ -376,7 +380,7 @@ namespace OutfitManager.Services
             }
             catch (Exception)
             {
-                // Silent during migration
+                throw;
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using OutfitManager.Models;
 
 namespace OutfitManager.Services
@@ -49,7 +50,18 @@ namespace OutfitManager.Services
         {
             try
             {
-                var json = JsonSerializer.Serialize(settings, new JsonSerializerOptions 
+                var node = JsonSerializer.SerializeToNode(settings)!.AsObject();
+                // SplitDataManager keeps the last-used avatar and mode in this same file under keys
+                // of its own, so keys the settings object lacks are carried over from the stored
+                // file; an unreadable file is replaced, as before.
+                try
+                {
+                    if (File.Exists(_settingsPath) && JsonNode.Parse(File.ReadAllText(_settingsPath)) is JsonObject stored)
+                        foreach (var (key, value) in stored)
+                            if (!node.ContainsKey(key)) node[key] = value?.DeepClone();
+                }
+                catch (JsonException) { }
+                var json = node.ToJsonString(new JsonSerializerOptions 
                 { 
                     WriteIndented = true 
                 });

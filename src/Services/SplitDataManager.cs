@@ -66,7 +66,7 @@ namespace OutfitManager.Services
 
         /// <summary>
         /// On success the legacy file is renamed with a .legacy suffix, so migration does not run
-        /// again.
+        /// again. A failure is passed on to the caller.
         /// </summary>
         private AppData MigrateFromLegacyFormat()
         {
@@ -97,8 +97,11 @@ namespace OutfitManager.Services
             }
             catch (Exception)
             {
-                // Migration failed, return empty data
-                return new AppData();
+                // Migration failed: a partly written avatars.json would mark it done, so it is
+                // removed and the legacy file is migrated again on the next load
+                if (File.Exists(AvatarsPath))
+                    File.Delete(AvatarsPath);
+                throw;
             }
         }
 
@@ -116,7 +119,7 @@ namespace OutfitManager.Services
             }
             catch (Exception)
             {
-                return new List<Room>();
+                throw;
             }
         }
 
@@ -146,8 +149,8 @@ namespace OutfitManager.Services
         }
 
         /// <summary>
-        /// Missing, empty, malformed or unreadable files all return null; callers substitute empty
-        /// collections.
+        /// Missing or empty files return null and callers substitute empty collections. A malformed
+        /// or unreadable file is passed on to the caller, so a later save cannot overwrite it.
         /// </summary>
         private T? LoadFromFile<T>(string filePath) where T : class
         {
@@ -172,13 +175,13 @@ namespace OutfitManager.Services
             }
             catch (JsonException)
             {
-                // JSON parsing error - treat as missing data
-                return null;
+                // JSON parsing error - not to be read as missing data
+                throw;
             }
             catch (Exception)
             {
                 // Other errors (file access, etc.)
-                return null;
+                throw;
             }
         }
 

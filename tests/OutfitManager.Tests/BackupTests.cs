@@ -63,6 +63,23 @@ public class BackupTests : TempDataTest
     }
 
     [Fact]
+    public async Task DeleteBackup_AfterTheListCheckedIt_LeavesTheFileOpenNowhere()
+    {
+        await StartFilledDatabaseAsync();
+        var service = new BackupService(new Settings());
+        Assert.True(await service.CreateManualBackupAsync("to delete"));
+        var backup = Assert.Single(service.GetAllBackups()); // the check opens the file
+        Assert.True(backup.IsValid);
+
+        service.DeleteBackup(backup.FilePath);
+
+        Assert.False(File.Exists(backup.FilePath));
+        // An open handle keeps Windows from deleting the file; on Linux the process's open files show it.
+        var open = new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Select(fd => fd.LinkTarget ?? "");
+        Assert.DoesNotContain(open, target => target.StartsWith(backup.FilePath));
+    }
+
+    [Fact]
     public async Task FlushDatabase_LeavesTheLatestChangesInTheFileAlone_ForExportImportAndClear()
     {
         var (db, _) = await StartFilledDatabaseAsync();

@@ -35,4 +35,23 @@ public class JsonMigrationTests : TempDataTest
             Assert.True(File.Exists(Path.Combine(DataFolder, file + ".migrated")), file + ".migrated");
         }
     }
+
+    [Fact]
+    public async Task AppDataInTheAppFolder_IsFound_AndMovedIn_BesideASplitFileWithTheSameRoom()
+    {
+        var avatar = new Avatar { Name = "Legacy Mia" };
+        avatar.Outfits.Add(new Outfit { Name = "Gown", AvatarFilePath = "/o/gown.avatar" });
+        var shared = new Room { Name = "Shared loft", WorldFilePath = "/r/loft.world" };
+        var club = new Room { Name = "Old club", WorldFilePath = "/r/club.world" };
+        new DataManager().SaveData(new AppData { Avatars = [avatar], Rooms = [shared, club] }); // one folder above Data
+        var manager = new DatabaseManager();
+        Assert.True(manager.HasJsonData());
+
+        new SplitDataManager().SaveRooms([shared]);
+        Assert.True(await manager.MigrateFromJsonAsync());
+
+        var db = manager.GetDatabaseService();
+        Assert.Equal("Gown", Assert.Single(Assert.Single(await db.GetAvatarsAsync()).Outfits).Name);
+        Assert.Equal(new[] { "Old club", "Shared loft" }, (await db.GetRoomsAsync()).Select(r => r.Name).Order());
+    }
 }

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using OutfitManager.Models;
 using OutfitManager.Services;
 using Xunit;
@@ -58,6 +59,62 @@ public class JsonStorageTests : TempDataTest
         foreach (var file in new[] { "avatars.json", "rooms.json", "events.json" })
             Assert.True(File.Exists(Path.Combine(DataFolder, file)), file);
         AssertSameData(data, new SplitDataManager().LoadData());
+    }
+
+    [Theory]
+    [InlineData("avatars.json")]
+    [InlineData("rooms.json")]
+    [InlineData("events.json")]
+    public void CutShortSplitFile_IsReported_NotLoadedAsEmpty(string file)
+    {
+        new SplitDataManager().SaveData(SampleData());
+        var path = Path.Combine(DataFolder, file);
+        File.WriteAllText(path, File.ReadAllText(path)[..20]);
+
+        Assert.ThrowsAny<JsonException>(() => new SplitDataManager().LoadData());
+    }
+
+    [Fact]
+    public void LegacyAppData_CutShortOrNotWritable_IsReported()
+    {
+        new DataManager().SaveData(SampleData());
+        var legacy = Path.Combine(AppFolder, "appdata.json");
+        File.WriteAllText(legacy, File.ReadAllText(legacy)[..20]);
+        Assert.ThrowsAny<JsonException>(() => new DataManager().LoadData());
+
+        File.Delete(legacy);
+        Directory.CreateDirectory(legacy); // the file cannot be written
+        Assert.ThrowsAny<UnauthorizedAccessException>(() => new DataManager().SaveData(SampleData()));
+    }
+
+    [Fact]
+    public void LegacyAppData_SplitFailingPartway_IsReported_AndDoneOnTheNextLoad()
+    {
+        var data = SampleData();
+        new DataManager().SaveData(data);
+        var rooms = Path.Combine(DataFolder, "rooms.json");
+        Directory.CreateDirectory(rooms); // rooms.json cannot be written, after avatars.json was
+
+        Assert.ThrowsAny<UnauthorizedAccessException>(() => new SplitDataManager().LoadData());
+        Directory.Delete(rooms);
+        AssertSameData(data, new SplitDataManager().LoadData());
+    }
+
+    [Fact]
+    public void SavingSettings_KeepsTheLastUsedAvatarAndModeStoredInTheSameFile()
+    {
+        var split = new SplitDataManager();
+        var avatarId = Guid.NewGuid();
+        split.SaveLastUsedAvatarId(avatarId);
+        split.SaveLastUsedMode(AppMode.Rooms);
+
+        var service = new SettingsService();
+        var settings = service.LoadSettings();
+        settings.DefaultAvatarFolder = "/avatars";
+        service.SaveSettings(settings);
+
+        Assert.Equal(((Guid?)avatarId, AppMode.Rooms), (split.LoadLastUsedAvatarId(), split.LoadLastUsedMode()));
+        Assert.Equal("/avatars", new SettingsService().LoadSettings().DefaultAvatarFolder);
     }
 
     [Fact]
