@@ -131,19 +131,26 @@ namespace OutfitManager.Services
         public Guid? LoadLastUsedAvatarId()
         {
             // Values come back as JsonElement because the dictionary holds object; only a string
-            // holding a valid Guid is accepted.
-            var settings = LoadFromFile<Dictionary<string, object>>(SettingsPath);
-            if (settings?.ContainsKey("LastUsedAvatarId") == true)
+            // holding a valid Guid is accepted. An unreadable settings file, as in
+            // LoadLastUsedMode, gives no id rather than stopping the data load.
+            try
             {
-                var value = settings["LastUsedAvatarId"];
-                if (value is JsonElement jsonElement)
+                var settings = LoadFromFile<Dictionary<string, object>>(SettingsPath);
+                if (settings?.ContainsKey("LastUsedAvatarId") == true)
                 {
-                    if (jsonElement.ValueKind == JsonValueKind.String && 
-                        Guid.TryParse(jsonElement.GetString(), out var guid))
+                    var value = settings["LastUsedAvatarId"];
+                    if (value is JsonElement jsonElement)
                     {
-                        return guid;
+                        if (jsonElement.ValueKind == JsonValueKind.String && 
+                            Guid.TryParse(jsonElement.GetString(), out var guid))
+                        {
+                            return guid;
+                        }
                     }
                 }
+            }
+            catch (Exception)
+            {
             }
             return null;
         }

@@ -1512,7 +1512,9 @@ namespace OutfitManager.ViewModels
             }
             catch (Exception ex)
             {
+                // Nothing is saved over the unread files, as _isDataLoaded stays false.
                 DebugLogger.LogError(ex, $"Error loading data");
+                ToastNotificationService.Instance.ShowError($"Failed to load data: {ex.Message}");
             }
         }
 
