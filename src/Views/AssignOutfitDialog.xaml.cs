@@ -134,13 +134,12 @@ namespace OutfitManager.Views
                     // A virtual occurrence exists only in memory, so it is saved as a real event
                     // before the outfit is attached.
                     var recurrenceService = new RecurrenceService();
-                    var dbService = new DatabaseService();
 
                     // Materialize the virtual instance
                     _event = recurrenceService.MaterializeInstance(_event);
 
-                    // Save it to database
-                    await dbService.AddEventAsync(_event);
+                    // Save it to the database, where the program uses one
+                    await _mainViewModel.SaveEventToDatabaseAsync(_event);
 
                     // Add to all events collection
                     _mainViewModel?.AllEvents.Add(_event);

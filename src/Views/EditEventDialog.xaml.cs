@@ -251,19 +251,16 @@ namespace OutfitManager.Views
             {
                 // Materialize the virtual instance
                 var recurrenceService = new RecurrenceService();
-                var databaseService = new DatabaseService();
 
                 // This replaces _event with the materialized copy. The field assignments further
                 // down therefore apply to the returned event, which is the one added to AllEvents.
                 _event = recurrenceService.MaterializeInstance(_event);
 
-                // Save to database
-                await databaseService.AddEventAsync(_event);
-
-                // Reload in main window
+                // Save to the database, where the program uses one, and reload in main window
                 if (Application.Current.MainWindow is MainWindow mainWindow &&
                     mainWindow.DataContext is ViewModels.MainViewModel viewModel)
                 {
+                    await viewModel.SaveEventToDatabaseAsync(_event);
                     // This adds the new event to the main view model so it appears without a
                     // reload. The add happens only when the main window's DataContext is a
                     // MainViewModel.
