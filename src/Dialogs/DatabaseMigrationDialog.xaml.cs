@@ -35,9 +35,7 @@ namespace OutfitManager.Dialogs
             {
                 // Step 1: Backup JSON files
                 StatusText.Text = "Creating backup of JSON files...";
-                // Called without await and its result is used as a bool, so the backup finishes
-                // before migration starts.
-                var backupSuccess = _migrationService.BackupJsonFilesAsync();
+                var backupSuccess = _migrationService.BackupJsonFiles();
                 
                 if (!backupSuccess)
                 {
@@ -57,8 +55,8 @@ namespace OutfitManager.Dialogs
                 {
                     // Step 3: Clear JSON files
                     StatusText.Text = "Clearing JSON files...";
-                    // Runs synchronously despite its name; false means the files could not be cleared.
-                    var cleared = _migrationService.ClearJsonFilesAfterMigrationAsync();
+                    // False means the files could not be cleared.
+                    var cleared = _migrationService.ClearJsonFilesAfterMigration();
                     
                     StatusText.Text = "✅ Migration completed successfully! Click 'Continue' to proceed.";
                     StatusText.Foreground = System.Windows.Media.Brushes.LightGreen;

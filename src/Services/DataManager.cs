@@ -11,13 +11,13 @@ namespace OutfitManager.Services;
 /// </summary>
 public class DataManager
 {
+    private const string DataFileName = "appdata.json";
+    private readonly string _dataFilePath;
+
     /// <summary>
     /// Created up front so the later writes never fail for a missing folder. An existing folder is
     /// left as it is.
     /// </summary>
-    private const string DataFileName = "appdata.json";
-    private readonly string _dataFilePath;
-
     public DataManager()
     {
         string appDataPath = Path.Combine(

@@ -323,7 +323,7 @@ namespace OutfitManager.Services
         /// <summary>
         /// Backup JSON files before migration
         /// </summary>
-        public bool BackupJsonFilesAsync()
+        public bool BackupJsonFiles()
         {
             try
             {
@@ -364,7 +364,7 @@ namespace OutfitManager.Services
         /// <summary>
         /// Clear JSON files after successful migration
         /// </summary>
-        public bool ClearJsonFilesAfterMigrationAsync()
+        public bool ClearJsonFilesAfterMigration()
         {
             try
             {

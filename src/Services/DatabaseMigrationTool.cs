@@ -137,8 +137,8 @@ namespace OutfitManager.Services
                             // Clears the bound parameters so the @Name value from the previous
                             // loop pass, or the INSERT parameters, are not reused.
                             cmd.Parameters.Clear();
-                            var nameParam6 = cmd.CreateParameter();
-                            nameParam6.ParameterName = "@Name"; nameParam6.Value = category.Item2; cmd.Parameters.Add(nameParam6);
+                            var deletedNameParam = cmd.CreateParameter();
+                            deletedNameParam.ParameterName = "@Name"; deletedNameParam.Value = category.Item2; cmd.Parameters.Add(deletedNameParam);
                             // COUNT on the primary key gives 0 or 1, and any value above 0 means
                             // the user removed this default category.
                             int isDeleted = Convert.ToInt32(cmd.ExecuteScalar());

@@ -76,7 +76,6 @@ namespace OutfitManager.Services
         /// </summary>
         public async Task<List<Avatar>> GetAvatarsAsync()
         {
-            // Create context WITHOUT using statement
             var context = new OutfitManagerDbContext(_options);
 
             try
@@ -102,7 +101,6 @@ namespace OutfitManager.Services
 
         public async Task<Avatar?> GetAvatarAsync(Guid id)
         {
-            // Create context WITHOUT using statement
             var context = new OutfitManagerDbContext(_options);
 
             try
@@ -180,8 +178,7 @@ namespace OutfitManager.Services
             var context = new OutfitManagerDbContext(_options);
             try
             {
-                var outfits = await context.Outfits.ToListAsync();
-                return outfits;
+                return await context.Outfits.ToListAsync();
             }
             finally
             {
@@ -194,8 +191,7 @@ namespace OutfitManager.Services
             var context = new OutfitManagerDbContext(_options);
             try
             {
-                var outfit = await context.Outfits.FindAsync(id);
-                return outfit;
+                return await context.Outfits.FindAsync(id);
             }
             finally
             {

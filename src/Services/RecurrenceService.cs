@@ -190,13 +190,12 @@ namespace OutfitManager.Services
                 return virtualInstance;
             
             // Assign a permanent ID to the same instance
-            var materialized = virtualInstance;
             // The passed object itself is changed, not a copy; any caller holding it sees the new
             // Id.
-            materialized.Id = Guid.NewGuid(); // New permanent ID
-            materialized.IsVirtual = false;
+            virtualInstance.Id = Guid.NewGuid(); // New permanent ID
+            virtualInstance.IsVirtual = false;
             
-            return materialized;
+            return virtualInstance;
         }
 
         /// <summary>

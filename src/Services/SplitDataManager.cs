@@ -176,9 +176,7 @@ namespace OutfitManager.Services
                     Converters = { new JsonStringEnumConverter() }
                 };
                 
-                var result = System.Text.Json.JsonSerializer.Deserialize<T>(json, deserializeOptions);
-                
-                return result;
+                return System.Text.Json.JsonSerializer.Deserialize<T>(json, deserializeOptions);
             }
             catch (JsonException)
             {
