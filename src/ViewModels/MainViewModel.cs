@@ -1077,9 +1077,7 @@ namespace OutfitManager.ViewModels
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                     "3DXOutfitManager", "Data", "appdata.json");
                 
-                var fileExists = File.Exists(appDataPath);
-                
-                if (fileExists)
+                if (File.Exists(appDataPath))
                 {
                     var result = MessageBox.Show(
                         "Do you want to migrate your data to SQLite?\n\nThis will convert your JSON files to a SQLite database for better performance and reliability.",
@@ -1181,7 +1179,7 @@ namespace OutfitManager.ViewModels
                     Avatars.Add(avatar);
                 }
                 
-                // DIAGNOSTIC: Check each avatar's outfits
+                // Check each avatar's outfits
                 foreach (var avatar in Avatars)
                 {
                     // Outfits can come back null from the database. The HashSet built below calls
@@ -1551,7 +1549,7 @@ namespace OutfitManager.ViewModels
                 else
                 {
                     // Fallback to JSON storage
-                    SaveDataToJsonAsync();
+                    SaveDataToJson();
                 }
             }
             catch (Exception ex)
@@ -1646,11 +1644,10 @@ namespace OutfitManager.ViewModels
         }
 
         /// <summary>
-        /// Despite its name this method is synchronous. It writes avatars, a flattened outfit list,
-        /// events, rooms, the selected avatar and the mode through SplitDataManager. Collections is
-        /// always written empty.
+        /// Writes avatars, a flattened outfit list, events, rooms, the selected avatar and the mode
+        /// through SplitDataManager. Collections is always written empty.
         /// </summary>
-        private void SaveDataToJsonAsync()
+        private void SaveDataToJson()
         {
             try
             {
@@ -1715,7 +1712,7 @@ namespace OutfitManager.ViewModels
                     }
                 }
                 
-                var outfit = new Outfit
+                return new Outfit
                 {
                     Name = fileName,
                     Category = OutfitCategory.Casual,
@@ -1726,8 +1723,6 @@ namespace OutfitManager.ViewModels
                     ScreenshotBase64 = string.Empty,
                     IsFavorite = false
                 };
-
-                return outfit;
             }
             catch (Exception ex)
             {
@@ -1761,7 +1756,7 @@ namespace OutfitManager.ViewModels
                 }
             }
             
-            var outfit = new Outfit
+            return new Outfit
             {
                 Name = Path.GetFileNameWithoutExtension(filePath),
                 Category = OutfitCategory.Casual,
@@ -1771,8 +1766,6 @@ namespace OutfitManager.ViewModels
                 ScreenshotBase64 = string.Empty,
                 IsFavorite = false
             };
-
-            return outfit;
         }
 
         /// <summary>
@@ -2280,9 +2273,7 @@ namespace OutfitManager.ViewModels
                     filtered = filtered.Where(r => r.IsFavorite);
                 }
 
-                var result = filtered.ToList();
-                
-                FilteredRooms = new ObservableCollection<Room>(result);
+                FilteredRooms = new ObservableCollection<Room>(filtered);
             }
             catch (Exception ex)
             {
