@@ -308,7 +308,6 @@ namespace OutfitManager.Controls
                 _isResizing = true;
                 _dragStart = e.GetPosition(CropCanvas);
                 element.CaptureMouse();
-                e.Handled = true;
                 // Don't let event propagate to avoid triggering canvas drag
                 e.Handled = true;
             }

@@ -29,7 +29,7 @@ namespace OutfitManager.Converters
                     // Long strings are keyed by their hash, short ones by the string itself
                     var cacheKey = base64String.Length > MaxCacheSize 
                         ? GetHashString(base64String) 
-                        : base64String.Substring(0, Math.Min(MaxCacheSize, base64String.Length));
+                        : base64String;
 
                     // Check cache first
                     lock (_cacheLock)

@@ -88,7 +88,7 @@ namespace OutfitManager.Dialogs
             report.AppendLine();
             report.AppendLine("=== Contact ===");
             report.AppendLine($"Discord: {DiscordUsername}");
-            report.AppendLine($"Website: https://support.example");
+            report.AppendLine($"Website: {WebsiteUrl}");
             
             return report.ToString();
         }

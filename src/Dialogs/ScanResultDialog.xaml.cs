@@ -33,12 +33,9 @@ namespace OutfitManager.Dialogs
             InfoContainer.Visibility = Visibility.Collapsed;
             
             // Reset Info container border color to normal
-            if (FindName("InfoContainer") is Border infoContainer)
-            {
-                // An earlier error or warning call may have recoloured this border, so it is set
-                // back to the theme brush.
-                infoContainer.BorderBrush = FindResource("BorderBrush") as Brush;
-            }
+            // An earlier error or warning call may have recoloured this border, so it is set
+            // back to the theme brush.
+            InfoContainer.BorderBrush = FindResource("BorderBrush") as Brush;
             
             // Add statistics rows
             var foldersRow = CreateStatRow("📂 Folders Scanned:", totalScanned.ToString(), 
@@ -85,10 +82,7 @@ namespace OutfitManager.Dialogs
             InfoText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EF4444"));
             
             // Change container border color to red
-            if (FindName("InfoContainer") is Border infoContainer)
-            {
-                infoContainer.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EF4444"));
-            }
+            InfoContainer.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EF4444"));
         }
 
         public void SetWarningResult(string title, string warningMessage)
@@ -105,10 +99,7 @@ namespace OutfitManager.Dialogs
             InfoText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F59E0B"));
             
             // Change container border color to amber
-            if (FindName("InfoContainer") is Border infoContainer)
-            {
-                infoContainer.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F59E0B"));
-            }
+            InfoContainer.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F59E0B"));
         }
 
         private StackPanel CreateStatRow(string label, string value, Brush valueColor)

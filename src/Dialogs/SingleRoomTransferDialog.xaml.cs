@@ -43,10 +43,10 @@ namespace OutfitManager.Dialogs
                 InfoNoteText.Text = "Note: All photos and settings will be transferred.";
                 OptionsListPanel.Visibility = Visibility.Collapsed; // Hide expanding options list
                 // Configure upload buttons
-                soloUploadButton.Content = "Solo Upload";
+                soloTransferButton.Content = "Solo Upload";
                 // Solo buttons go through Confirm, which clears any version index and forces
                 // Single mode.
-                soloUploadButton.Click += (s, e) => { Mode = "Upload"; Confirm(); };
+                soloTransferButton.Click += (s, e) => { Mode = "Upload"; Confirm(); };
                 
                 // Show V2 upload button if V2 exists
                 _ = ShowV2OptionAsync(mainRoom, dbService, isUpload);
@@ -61,8 +61,8 @@ namespace OutfitManager.Dialogs
                 InfoNoteText.Text = "Note: Download will create a new copy with your unique room code and editor password.";
                 OptionsListPanel.Visibility = Visibility.Collapsed; // Hide expanding options list
                 // Configure download buttons
-                soloUploadButton.Content = "Solo Download";
-                soloUploadButton.Click += (s, e) => { Mode = "Download"; Confirm(); };
+                soloTransferButton.Content = "Solo Download";
+                soloTransferButton.Click += (s, e) => { Mode = "Download"; Confirm(); };
                 
                 // Hide V2 download button - only V1 can be downloaded
                 btnSingleV2.Visibility = Visibility.Collapsed;

@@ -9,7 +9,6 @@ using OutfitManager.Models;
 
 namespace OutfitManager.Converters
 {
-    // ==================== HELPER CLASSES ====================
     // Converters for TopRated and RecentlyAdded
     public class TopRatedOutfitsConverter : IValueConverter
     {
@@ -177,7 +176,7 @@ namespace OutfitManager.Converters
             }
             
             // Fallback: Get from MainViewModel
-            var mainViewModel = (System.Windows.Application.Current.MainWindow as System.Windows.Window)?.DataContext as OutfitManager.ViewModels.MainViewModel;
+            var mainViewModel = System.Windows.Application.Current.MainWindow?.DataContext as OutfitManager.ViewModels.MainViewModel;
             
             if (mainViewModel != null)
             {
