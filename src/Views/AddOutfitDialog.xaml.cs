@@ -96,15 +96,15 @@ namespace OutfitManager.Views
 
         private void BrowseAvatarFile_Click(object sender, RoutedEventArgs e)
         {
-            var saveFileDialog = new Microsoft.Win32.OpenFileDialog
+            var openFileDialog = new Microsoft.Win32.OpenFileDialog
             {
                 Filter = "Avatar files (*.avatar)|*.avatar|All files (*.*)|*.*",
                 Title = "Select Avatar File"
             };
 
-            if (saveFileDialog.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                Outfit.AvatarFilePath = saveFileDialog.FileName;
+                Outfit.AvatarFilePath = openFileDialog.FileName;
             }
         }
 

@@ -211,9 +211,7 @@ namespace OutfitManager.Views
                     try
                     {
                         // Get a reference to MainViewModel instance to persist changes via DatabaseService
-                        var mainWindow = System.Windows.Application.Current?.MainWindow;
-                        var dataContext = mainWindow?.DataContext;
-                        var mainViewModel = dataContext as OutfitManager.ViewModels.MainViewModel;
+                        var mainViewModel = MainViewModel;
                         if (mainViewModel != null)
                         {
                             OutfitManager.Services.DebugLogger.LogInfo("Persisting edited event to database...");
@@ -268,9 +266,7 @@ namespace OutfitManager.Views
                 {
                     OutfitManager.Services.DebugLogger.LogInfo("AssignOutfitDialog: Dialog closed with success, saving data");
                     // Save data to persist the outfit assignment
-                    var mainWindow = System.Windows.Application.Current?.MainWindow;
-                    var dataContext = mainWindow?.DataContext;
-                    var mainViewModel = dataContext as OutfitManager.ViewModels.MainViewModel;
+                    var mainViewModel = MainViewModel;
                     // If the main window's DataContext is not a MainViewModel, nothing is saved,
                     // but the calendar is still refreshed.
                     if (mainViewModel != null)

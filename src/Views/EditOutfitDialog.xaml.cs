@@ -357,13 +357,13 @@ namespace OutfitManager.Views
         /// </summary>
         private string GenerateSuggestedFileName()
         {
-            // Start with the avatar name
-            var avatarName = CleanFileName(Outfit.Name);
+            // Start with the outfit name
+            var suggestedFileName = CleanFileName(Outfit.Name);
             
             // Add category if available and not "None"
             if (!string.IsNullOrEmpty(Outfit.Category.ToString()) && Outfit.Category.ToString() != "None")
             {
-                avatarName = $"{Outfit.Category}_{avatarName}";
+                suggestedFileName = $"{Outfit.Category}_{suggestedFileName}";
             }
 
             // Add tags if available
@@ -377,11 +377,11 @@ namespace OutfitManager.Views
                 
                 if (tags.Length > 0)
                 {
-                    avatarName += "_" + string.Join("_", tags);
+                    suggestedFileName += "_" + string.Join("_", tags);
                 }
             }
 
-            return avatarName;
+            return suggestedFileName;
         }
 
         /// <summary>

@@ -327,15 +327,13 @@ namespace OutfitManager.Views
             }
 
             // Join parts with underscore and sanitize
-            var suggestedName = string.Join("_", nameParts)
+            return string.Join("_", nameParts)
                 .Replace(" ", "_")
                 .Replace("-", "_")
                 .Replace("(", string.Empty)
                 .Replace(")", string.Empty)
                 .Replace("[", string.Empty)
                 .Replace("]", string.Empty);
-
-            return suggestedName;
         }
 
         private void MinimizeButton_Click(object sender, RoutedEventArgs e)

@@ -264,7 +264,7 @@ namespace OutfitManager.Views
             try
             {
                 var fileName = Path.GetFileNameWithoutExtension(filePath);
-                var room = new Room
+                return new Room
                 {
                     Name = fileName,
                     Category = RoomCategory.Home,
@@ -274,8 +274,6 @@ namespace OutfitManager.Views
                     IsFavorite = false,
                     DateAdded = DateTime.Now
                 };
-
-                return room;
             }
             catch (Exception)
             {
@@ -374,7 +372,7 @@ namespace OutfitManager.Views
                     // Fallback to defaults if database isn't available
                 }
                 
-                var outfit = new Outfit
+                return new Outfit
                 {
                     Name = fileName,
                     Category = OutfitCategory.Casual,
@@ -385,8 +383,6 @@ namespace OutfitManager.Views
                     ScreenshotBase64 = string.Empty,
                     IsFavorite = false
                 };
-
-                return outfit;
             }
             catch (Exception)
             {
@@ -457,17 +453,5 @@ namespace OutfitManager.Views
             if (bytes < 1048576) return $"{bytes / 1024.0:F1} KB";
             return $"{bytes / 1048576.0:F1} MB";
         }
-    }
-
-    /// <summary>
-    /// Counts and file lists from one folder scan; ImportedFiles and SkippedFiles start empty so
-    /// callers can add to them without null checks.
-    /// </summary>
-    public class FolderScanResult
-    {
-        public int TotalFilesFound { get; set; }
-        public int NewFilesImported { get; set; }
-        public List<string> ImportedFiles { get; set; } = new List<string>();
-        public List<string> SkippedFiles { get; set; } = new List<string>();
     }
 }

@@ -10,7 +10,6 @@ using System.Windows.Media;
 using OutfitManager.Models;
 using OutfitManager.Services;
 using OutfitManager.ViewModels;
-using WpfApp = System.Windows.Application;
 using Microsoft.Win32;
 using Microsoft.EntityFrameworkCore;
 using System.IO;
@@ -2007,10 +2006,10 @@ namespace OutfitManager.Views
                 await _backupService.RestoreBackupAsync(backupPath);
                 Dialogs.BackupMessageDialog.Show("Restore Complete", "Backup restored successfully! The app will now restart.", Dialogs.BackupMessageDialog.MessageType.Success, owner: System.Windows.Window.GetWindow(this));
                 // Restart app
-                System.Diagnostics.Process.Start(System.Environment.ProcessPath ?? WpfApp.ResourceAssembly.Location);
+                System.Diagnostics.Process.Start(System.Environment.ProcessPath ?? Application.ResourceAssembly.Location);
                 // The current instance shuts down right after launching the new one, so the
                 // restored database is opened by a fresh process.
-                WpfApp.Current.Shutdown();
+                Application.Current.Shutdown();
             }
             catch (Exception ex)
             {
@@ -2214,11 +2213,10 @@ namespace OutfitManager.Views
 
         private async Task ExportDataToFile(string filePath)
         {
-            // This path sits under the roaming ApplicationData folder, whatever the variable name
-            // says. The same path is built in several methods and must stay identical in all of
+            // This path sits under the roaming ApplicationData folder. The same path is built in several methods and must stay identical in all of
             // them.
-            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var dataFolder = System.IO.Path.Combine(localAppData, "3DXOutfitManager", "Data");
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var dataFolder = System.IO.Path.Combine(appDataPath, "3DXOutfitManager", "Data");
             var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
 
             // Export refuses to run without a database file, rather than producing an empty
@@ -2302,8 +2300,8 @@ namespace OutfitManager.Views
                 throw new System.IO.FileNotFoundException("Backup file not found.", filePath);
             }
 
-            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var dataFolder = System.IO.Path.Combine(localAppData, "3DXOutfitManager", "Data");
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var dataFolder = System.IO.Path.Combine(appDataPath, "3DXOutfitManager", "Data");
             var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
 
             // Ensure data folder exists
@@ -2357,8 +2355,8 @@ namespace OutfitManager.Views
             panel.Children.Add(title);
 
             // Get database file size
-            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var dataFolder = System.IO.Path.Combine(localAppData, "3DXOutfitManager", "Data");
+            var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var dataFolder = System.IO.Path.Combine(appDataPath, "3DXOutfitManager", "Data");
             var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
             
             bool dbExists = System.IO.File.Exists(dbPath);
@@ -2565,7 +2563,7 @@ namespace OutfitManager.Views
                 "🔨 Rebuild Database",
                 "Recreate the database schema. This will delete all data and create a fresh, empty database. Use this if you experience database corruption or errors.",
                 "Rebuild Database",
-                new SolidColorBrush((Color)ColorConverter.ConvertFromString("#F59E0B")).Color,
+                (Color)ColorConverter.ConvertFromString("#F59E0B"),
                 async () => await RebuildDatabase());
             panel.Children.Add(rebuildCard);
 
@@ -2691,8 +2689,8 @@ namespace OutfitManager.Views
                     return;
                 }
 
-                var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                var dataFolder = System.IO.Path.Combine(localAppData, "3DXOutfitManager", "Data");
+                var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                var dataFolder = System.IO.Path.Combine(appDataPath, "3DXOutfitManager", "Data");
                 var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
 
                 // A missing file is reported as a warning and not treated as an error, because
@@ -2774,8 +2772,8 @@ namespace OutfitManager.Views
                     return;
                 }
 
-                var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                var dataFolder = System.IO.Path.Combine(localAppData, "3DXOutfitManager", "Data");
+                var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                var dataFolder = System.IO.Path.Combine(appDataPath, "3DXOutfitManager", "Data");
                 var dbPath = System.IO.Path.Combine(dataFolder, "outfitmanager.db");
 
                 // Backup existing database

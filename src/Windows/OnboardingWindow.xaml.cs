@@ -15,7 +15,6 @@ namespace OutfitManager.Windows
         private int _currentStep = 1;
         /// <summary>
         /// Must match the six step panels and the cases in UpdateUI and AnimateStepTransition.
-        /// SkipRoomFolder_Click compares against a literal 6.
         /// </summary>
         private const int TotalSteps = 6;
 
@@ -410,7 +409,7 @@ namespace OutfitManager.Windows
             // Gehe zum nächsten Schritt
             SaveCurrentStepData();
 
-            if (_currentStep < 6)
+            if (_currentStep < TotalSteps)
             {
                 _currentStep++;
                 AnimateStepTransition();
