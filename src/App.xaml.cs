@@ -25,7 +25,7 @@ namespace OutfitManager
             base.OnStartup(e);
             CrashManager.Instance.Initialize();
 
-            var onboarding = default(OnboardingWindow);
+            OnboardingWindow? onboarding = null;
             var appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "3DXOutfitManager");
             if (!File.Exists(Path.Combine(appFolder, ".onboarding_completed")))
             {
