@@ -1,6 +1,3 @@
-using System.Windows;
-using WpfButton = System.Windows.Controls.Button;
-
 namespace OutfitManager.Dialogs;
 
 /// <summary>
